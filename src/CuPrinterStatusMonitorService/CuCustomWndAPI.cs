@@ -30,6 +30,24 @@ namespace CuPrinterStatusMonitorService
         private static IntPtr hCuCustomWnd_API_GetStatusEx;
         private static IntPtr hCuCustomWnd_API_UnLoadLibrary;
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        public delegate void ReleaseDelegate();
+
+        /// <summary>
+        /// Sets the library's log verbosity; the pointer is the log callback, zero for none.
+        /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        public delegate void InitDelegate(byte logVerbosity, IntPtr logTarget);
+
+        /// <summary>
+        /// Takes the printer name as a null-terminated UTF-16 string; 0 means success.
+        /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        public delegate uint GetStatusDelegate(IntPtr printerName, ref uint status, IntPtr reserved);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public delegate void LogTarget(string message);
+
         [DllImport("kernel32.dll", CharSet=CharSet.Auto, SetLastError=true)]
         private static extern IntPtr LoadLibrary(string dllToLoad);
 

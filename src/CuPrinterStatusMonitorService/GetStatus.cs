@@ -18,23 +18,23 @@ namespace CuPrinterStatusMonitorService
         /// </summary>
         public static Errors GetPrinterStatus(ref PrinterInfo pinfo, ref uint dwStatus, uint dwSettings, bool bInit)
         {
-            if (pinfo.LMDriverType == PrinterInfo.LMTYPE.OEM)
+            if (pinfo.LMDriverType == PrinterInfo.LMTYPE.OLD)
             {
                
                 if (pinfo.PortType == PrinterInfo.PTYPE.USB)
                 {
                         // Only the USB path receives bInit.
-                        return CeSmLm.GetStatusUSB(ref pinfo, ref dwStatus, dwSettings, bInit);
+                        return ServiceTypes.GetStatusUSB(ref pinfo, ref dwStatus, dwSettings, bInit);
                 }
 
                 else if (pinfo.PortType == PrinterInfo.PTYPE.ETH)
                 {
-                    return CeSmLm.GetStatusETH(ref pinfo, ref dwStatus, dwSettings);
+                    return ServiceTypes.GetStatusETH(ref pinfo, ref dwStatus, dwSettings);
                 }
 
                 else if (pinfo.PortType == PrinterInfo.PTYPE.COM)
                 {
-                        return CeSmLm.GetStatusCOM(ref pinfo, ref dwStatus, dwSettings);
+                        return ServiceTypes.GetStatusCOM(ref pinfo, ref dwStatus, dwSettings);
                 }
             }
 

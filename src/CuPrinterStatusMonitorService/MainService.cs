@@ -98,6 +98,194 @@ namespace CuPrinterStatusMonitorService
         public SMTPParams EMailParams { get; set; }
         #endregion Define and properties
 
+        public MainService()
+        {
+            InitializeComponent();
+        }
+
+        public static void Main()
+        {
+            ServiceBase.Run(new MainService());
+        }
+
+        /// <summary>
+        /// Reads the settings, a value given on the command line winning over the registry's, then
+        /// builds the printer list and starts the pipe, the WMI watcher and the polling timer.
+        /// </summary>
+        protected override void OnStart(string[] args)
+        {
+            this.ServiceStatusManager = new ServiceStatusManager(this.ServiceHandle);
+            this.ServiceStatusManager.SetStatus(Win32.ServiceState.SERVICE_START_PENDING);
+
+            ManageCommandLine.GestCommandLineParams(args);
+
+            this.LoopTime = Reg.RegistryKeysReadStatusPollingTime();
+            if (CommandLineVars.LoopTime != -1)
+                this.LoopTime = CommandLineVars.LoopTime;
+
+            this.Settings = Reg.RegistryKeysReadSettings();
+            if (CommandLineVars.Settings != null)
+                this.Settings = CommandLineVars.Settings.Value;
+
+            int verbosity = Reg.RegistryKeysReadVerbosity();
+            if (CommandLineVars.LogVerbosity != -1)
+                verbosity = CommandLineVars.LogVerbosity;
+
+            this.StatusBitMask = Reg.RegistryKeysReadStatusFlag();
+            this.Notifications = Reg.RegistryKeysReadNotifications();
+            this.StatusNotifications = Reg.RegistryKeysReadStatusNotifications();
+            this.OfflineNotification = Reg.RegistryKeysReadOfflineNotification();
+            this.TimeNotifications = Reg.RegistryKeysReadTimeNotifications();
+            this.EMailParams = Reg.RegistryKeysReadEmailParams();
+
+            StatusLogger.LogLevel = (byte)verbosity;
+            StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "Service starting: polling time " + this.LoopTime + " ms, settings 0x"
+                + this.Settings.ToString("X") + ", verbosity " + verbosity + ", printer " + (CommandLineVars.PrintersName == null ? GenericConst.NULL_TEXT : CommandLineVars.PrintersName[0]) + ".");
+
+            this.PrinterInfoArray = new PrinterInfo[0];
+            this.GenerateSettings();
+            this.TryGeneratePrintersList();
+
+            CuCustomWndAPI.Init((byte)verbosity);
+
+            this.PipeReadCallBk = new AsyncCallback(PipeCallBack);
+            asynchro_res = Pipes.CreateServerPipe(ref server, PipeReadCallBk);
+
+            this.InitTimer();
+
+            this.nm = new NotificationManager();
+            this.Timer = new System.Timers.Timer(this.LoopTime);
+            this.Timer.Elapsed += OnTimer;
+            this.Timer.Start();
+
+            this.ServiceStatusManager.SetStatus(Win32.ServiceState.SERVICE_RUNNING);
+            StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "Service started.");
+        }
+
+        /// <summary>
+        /// A printer list that can't be built is logged, and the printers already known stay.
+        /// </summary>
+        private void TryGeneratePrintersList()
+        {
+            try
+            {
+                this.GeneratePrintersList();
+            }
+            catch (Exception Ex)
+            {
+                StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "Printer list not built, " + this.PrinterInfoArray.Length + " printer(s) kept: " + Ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// One polling round: the printer list is built again after a configuration change, then
+        /// each printer's device status is written into its spooler status and may be e-mailed.
+        /// </summary>
+        public void LoopCheck()
+        {
+            bool changed = this.IsChangedSomething();
+            if (changed)
+            {
+                this.TryGeneratePrintersList();
+            }
+            StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "Polling " + this.PrinterInfoArray.Length + " printer(s).");
+
+            for (int idx = 0; idx < this.PrinterInfoArray.Length; idx++)
+            {
+                PrinterInfo printer = this.PrinterInfoArray[idx];
+                uint status = 0;
+                try
+                {
+                    if (GetStatus.GetPrinterStatus(ref printer, ref status, this.Settings, changed) == GetStatus.Errors.ERR_NO)
+                    {
+                        status &= this.StatusBitMask;
+                        printer.LastOffline = false;
+                        PrinterDiscovery.ApplyPrinterStatus(ref printer, status, this.Settings);
+                    }
+                    else
+                    {
+                        printer.LastOffline = true;
+                        PrinterDiscovery.ApplyPrinterStatus(ref printer, PrinterDiscovery.IsPrinterAvailable(printer.PrinterName) ? GenericConst.PRNSTATUS_COMMERR : GenericConst.PRNSTATUS_OFFLINE, this.Settings);
+                    }
+
+                    if (this.nm.IsNotificationDue(printer, status, this.Notifications, this.StatusNotifications, this.OfflineNotification, this.TimeNotifications))
+                    {
+                        EmailWorker worker = new EmailWorker { Sender = new SendEmail(this.EMailParams) };
+                        new Thread(worker.SendInBackground).Start();
+                    }
+                }
+                catch (Exception Ex)
+                {
+                    StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, "some printer status exception (LoopCheck) " + printer.PrinterName + ": " + Ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The answer to one pipe request. A Set request stores its value in the registry and in
+        /// the running service; a request kind with no answer of its own gets an Ack.
+        /// </summary>
+        public MessageData CheckMessageDataComand(MessageData request)
+        {
+            switch (request.MessageType)
+            {
+                case MessageData.MsgType.SetStatusBitMask:
+                    this.StatusBitMask = Convert.ToUInt32(request.ObjectData);
+                    Reg.RegistryKeysWriteStatusFlag(this.StatusBitMask);
+                    return Pipes.CreateAnswer_SetStatusBitMask();
+
+                case MessageData.MsgType.SetSettings:
+                    uint settings = Convert.ToUInt32(request.ObjectData);
+                    // Printers that the new settings leave out get their spooler status back first.
+                    this.LoopTimer(settings);
+                    this.Settings = settings;
+                    Reg.RegistryKeysWriteSettings(settings);
+                    this.GenerateSettings();
+                    this.TryGeneratePrintersList();
+                    return Pipes.CreateAnswer_SetSettings();
+
+                case MessageData.MsgType.SetNotifications:
+                    this.Notifications = Convert.ToUInt32(request.ObjectData);
+                    Reg.RegistryKeysWriteNotifications(this.Notifications);
+                    return Pipes.CreateAnswer_SetNotifications();
+
+                case MessageData.MsgType.SetStatusPollingTime:
+                    this.LoopTime = Convert.ToInt32(request.ObjectData);
+                    Reg.RegistryKeysWriteStatusPollingTime(this.LoopTime);
+                    this.Timer.Interval = this.LoopTime;
+                    return Pipes.CreateAnswer_SetStatusPollingTime();
+
+                case MessageData.MsgType.SetStatusNotifications:
+                    this.StatusNotifications = Convert.ToUInt32(request.ObjectData);
+                    Reg.RegistryKeysWriteStatusNotifications(this.StatusNotifications);
+                    return Pipes.CreateAnswer_SetStatusNotifications();
+
+                case MessageData.MsgType.GetNotifications:
+                    return Pipes.CreateAnswer_GetNotifications(this.Notifications);
+
+                case MessageData.MsgType.GetStatusNotifications:
+                    return Pipes.CreateAnswer_GetStatusNotifications(this.StatusNotifications);
+
+                case MessageData.MsgType.GetStatusBitMask:
+                    return Pipes.CreateAnswer_GetStatusBitMask(this.StatusBitMask);
+
+                case MessageData.MsgType.GetTimeNotifications:
+                    return Pipes.CreateAnswer_GetTimeNotifications(this.TimeNotifications);
+
+                case MessageData.MsgType.PrintersData:
+                    object[] printers = new object[this.PrinterInfoArray.Length];
+                    for (int idx = 0; idx < printers.Length; idx++)
+                    {
+                        PrinterInfo printer = this.PrinterInfoArray[idx];
+                        printers[idx] = new object[] { printer.PrinterName, printer.PortType.ToString(), printer.LastStatus };
+                    }
+                    return Pipes.CreateAnswer_PrintersData(printers);
+
+                default:
+                    return Pipes.CreateAnswer_Ack();
+            }
+        }
+
         public void TestStartupAndStop(string[] args)
         {
             this.OnStart(args);
@@ -448,9 +636,8 @@ namespace CuPrinterStatusMonitorService
 
                     err = Sender.SendEmailMessage(GenericConst.MAIL_SUBJECT, GenericConst.MAIL_CONTENT);
 
-                    // A result different from the enum's default value is logged as finished; the
-                    // default value is logged as a send result with the error text.
-                    if (err != default(SMTPParams.SMTPParamsError))
+                    // ERR_NO is logged as finished; any other result is logged with its error.
+                    if (err == SMTPParams.SMTPParamsError.ERR_NO)
                     {
                         StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "E-mail sending finished.");
                     }

@@ -15,6 +15,8 @@ namespace CuPrinterStatusMonitorService
             ERR_MEM_ALLOCATION = 1,
             ERR_OPEN_PRINTER = 2,
             ERR_SET_PRINTER = 3,
+            [System.ComponentModel.Description("Not Available")]
+            COMMON_NA = 4,
             ERR_GENERIC = 0xFF
         }
 

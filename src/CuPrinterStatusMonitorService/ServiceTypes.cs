@@ -22,6 +22,24 @@ namespace CuPrinterStatusMonitorService {
 
 		private static IntPtr deviceStatusProc;
 
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public delegate uint UsbJobStatusDelegate (out uint outPortStatus);
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public delegate uint UsbPortStatusDelegate (string printerName, out int printerNumber);
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public delegate uint UsbDeviceStatusDelegate (int printerNumber, out uint outStatus, out uint outPortStatus);
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public delegate uint EthPrinterOpenDelegate (out IntPtr printerHandle, string target, string options, uint connectTimeout, uint readTimeout, out uint outPortStatus);
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public delegate uint EthStatusDelegate (IntPtr printerHandle, out uint outStatus, out uint outPortStatus);
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+		public delegate uint EthCloseDelegate (IntPtr printerHandle, out uint outPortStatus);
+
 		[DllImport("cesmlm.dll", EntryPoint = "CePrnGetStsCom", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
 		private static extern uint CePrnGetStsCom (int iPrinterNr, out uint outStatus, out uint outPortStatus);
 		

@@ -142,7 +142,7 @@ namespace Logging
 			lock (syncRoot)
 			{
 				LogDirectory = Environment.GetFolderPath(baseFolder);
-				LogDirectory = LogDirectory + DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(0, typeof(QuavaTra.Win32.DtrControl), 1311898020);
+				LogDirectory = LogDirectory + DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(0, typeof(CuPrinterStatusMonitorService.Win32.DtrControl), 1311898020);
 				Directory.CreateDirectory(LogDirectory);
 				LogDirectory = LogDirectory + DeepSeaObfuscator.ObfuscationAttribute.AssemblyHelper.DecodeString(4, 1783888875, 5);
 				Directory.CreateDirectory(LogDirectory);
@@ -348,7 +348,7 @@ namespace Logging
 			}
 			NameRecord record = new NameRecord();
 			((RecordBase)record).Priority = level;
-			((RecordBase)record).Label = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(7, typeof(QuavaTra.MainService), 1311898076), now);
+			((RecordBase)record).Label = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(7, typeof(CuPrinterStatusMonitorService.MainService), 1311898076), now);
 			// The timestamp goes in Label and the text in this field, and the writer joins them
 			// when it writes the line.
 			record.Priority = text;
@@ -386,7 +386,7 @@ namespace Logging
 			DateTime now = DateTime.Now;
 			// One timestamp is taken for the header and all dump lines, so a single dump shares
 			// the same time.
-			string timestamp = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(4, typeof(QuavaTra.ServiceTypes.EthPrinterOpenDelegate), 1311898079), now);
+			string timestamp = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(4, typeof(CuPrinterStatusMonitorService.ServiceTypes.EthPrinterOpenDelegate), 1311898079), now);
 			string hexPart = DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 8, 'z', 2035314132);
 			string textPart = DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 8, '\u0082', 2035314132);
 			UTF8Encoding encoding = new UTF8Encoding();
@@ -399,7 +399,7 @@ namespace Logging
 			SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
 			queue.Add(record);
 			Interlocked.Exchange(ref queueLock, 0);
-			string separator = DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(1, typeof(QuavaTra.ServiceException.ServiceError), 1311897613);
+			string separator = DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(1, typeof(CuPrinterStatusMonitorService.ServiceException.ServiceError), 1311897613);
 			int index;
 			for (index = 0; index < count; index++)
 			{
@@ -484,7 +484,7 @@ namespace Logging
 			{
 				using (StreamWriter writer = File.CreateText(LogFileName))
 				{
-					string prefix = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(2, typeof(QuavaTra.Win32.EFileShare), 1311898073), now);
+					string prefix = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(2, typeof(CuPrinterStatusMonitorService.Win32.EFileShare), 1311898073), now);
 					WriteHeader(writer, prefix);
 				}
 			}

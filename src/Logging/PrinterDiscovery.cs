@@ -25,6 +25,11 @@ namespace Logging
             return tempList;
         }
 
+        public static string[] GetPrinterNames()
+        {
+            return Array.ConvertAll(GetInstalledPrinters(), printer => printer.PrinterName);
+        }
+
         #region Get List of Printer
 
         public static PrinterInfo[] GetInstalledPrinters()

@@ -1,6 +1,6 @@
 using System;
 
-namespace QuavaTra {
+namespace CuPrinterStatusMonitorService {
     /// <summary>
     /// Classe Container delle variabili da linea di comando del servizio
     /// </summary>

@@ -1,25 +1,25 @@
 using System;
 using System.Linq;
-using Custom.QuavaTra;
+using Custom.CuPrinterStatusMonitorService;
 using Logging;
 
-namespace QuavaTra {
+namespace CuPrinterStatusMonitorService {
     /// <summary>
     /// This class only reads the argument list and writes its results into CommandLineVars. It does
     /// not keep any state of its own between calls.
     /// </summary>
     public static class ManageCommandLine {
         // Parametro da passare da linea di comando per impostare la lista dei nomi dei dispositivi da analizzare
-        private static readonly String CLPRINTERSNAME;
+        private static readonly String CLPRINTERSNAME = "-printersname";
 
         // Parametro da passare da linea di comando per impostare il tempo di polling in ms
-        private static readonly String CLLOOPTIME;
+        private static readonly String CLLOOPTIME = "-looptime";
 
         // Parametro da passare da linea di comando per impostare il livello di verbosity dei log
-        private static readonly String CLLOGVERBOSITY;
+        private static readonly String CLLOGVERBOSITY = "-logverbosity";
 
         // Parametro da passare da linea di comando per impostare i valori settings di default
-        private static readonly String CLSETTINGS;
+        private static readonly String CLSETTINGS = "-settings";
 
         /// <summary>
         /// Metodo per processare tutti i parametri da linea di comando passati in input all'avvio del servizio

@@ -1,7 +1,7 @@
 using System;
 using System.ServiceProcess;
 
-namespace QuavaTra {
+namespace CuPrinterStatusMonitorService {
     /// <summary>
     /// Classe che concentra le informazioni relative ai dispositivi da analizzare
     /// </summary>

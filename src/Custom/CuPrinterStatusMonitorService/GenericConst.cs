@@ -79,6 +79,26 @@ namespace Custom.CuPrinterStatusMonitorService
         public static readonly int TIMEOUT_RECREATE_PIPES;
 
         public static readonly int MAXBUFFERSIZE;                   //max length of the buffer containing device status
+
+        public static readonly string SERVICE_NAME;                 //name of the service for the service control manager
+        public static readonly int LOOPTIME_DEFAULT;                //default time between checks, in seconds
+
+        //texts of the printer list in the log
+        public static readonly string NULL_TEXT;
+        public static readonly string FORMAT_PORT_DATA;
+        public static readonly string STRING_SEPARATOR;
+
+        //texts of the e-mail notice
+        public static readonly string MAIL_SUBJECT;
+        public static readonly string MAIL_CONTENT;
+
+        //log texts
+        public static readonly string LOG_STOP_SERVICE;
+        public static readonly string LOG_STOPED_EXIT;
+        public static readonly string LOG_SHUTDOWNED_SERVICE;
+        public static readonly string LOG_TRY_SEND_MAIL;
+        public static readonly string LOG_RESULT_SEND_MAIL;
+        public static readonly string LOG_RESULT_SEND_MAIL_ERROR;
         static GenericConst()
         {
             //status flags
@@ -171,6 +191,25 @@ namespace Custom.CuPrinterStatusMonitorService
             TIMEOUT_RECREATE_PIPES = 2 * 1000;
             // 64 * 1024 gives 65536 bytes.
             MAXBUFFERSIZE = 64 * 1024;                  //maximum size of a status request (64K for big answer of the printer)
+
+            SERVICE_NAME = "CuPrinterStatusMonitorService";
+            LOOPTIME_DEFAULT = 1;
+
+            NULL_TEXT = "";
+            FORMAT_PORT_DATA = " - ";
+            STRING_SEPARATOR = " - ";
+
+            // The subject is put before the configured mail subject, the content after the
+            // configured mail body.
+            MAIL_SUBJECT = "[" + SERVICE_NAME + "] ";
+            MAIL_CONTENT = "A monitored printer reported a status chosen for notification.";
+
+            LOG_STOP_SERVICE = "Service stopping.";
+            LOG_STOPED_EXIT = "Service stopped.";
+            LOG_SHUTDOWNED_SERVICE = "System shutdown: the service stops.";
+            LOG_TRY_SEND_MAIL = "Sending the notification e-mail.";
+            LOG_RESULT_SEND_MAIL = "E-mail not sent: ";
+            LOG_RESULT_SEND_MAIL_ERROR = "E-mail sending failed: ";
         }
     }
 }
