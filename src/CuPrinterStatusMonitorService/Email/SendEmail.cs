@@ -14,6 +14,13 @@ namespace CuPrinterStatusMonitorService.Email
     {
         private SMTPParams ep;
 
+        /// <summary>
+        /// Mono has no default credentials (setting UseDefaultCredentials to true throws
+        /// NotImplementedException): there the client sends none, as a server that asks for none
+        /// gets on Windows.
+        /// </summary>
+        private static readonly bool DefaultCredentials = Type.GetType("Mono.Runtime") == null;
+
 
         public SendEmail(SMTPParams _smtpparam)
         {
@@ -101,7 +108,7 @@ namespace CuPrinterStatusMonitorService.Email
                 smtp.EnableSsl = true;
                 if (ep.UseDefaultCredential)
                 {
-                    smtp.UseDefaultCredentials = true;
+                    smtp.UseDefaultCredentials = DefaultCredentials;
                 }
                 else
                 {
@@ -112,7 +119,7 @@ namespace CuPrinterStatusMonitorService.Email
             else
             {
                 smtp.EnableSsl = false;
-                smtp.UseDefaultCredentials = true;            
+                smtp.UseDefaultCredentials = DefaultCredentials;
 
             }
 
