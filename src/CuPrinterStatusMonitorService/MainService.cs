@@ -140,7 +140,7 @@ namespace CuPrinterStatusMonitorService
 
             StatusLogger.LogLevel = (byte)verbosity;
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "Service starting: polling time " + this.LoopTime + " ms, settings 0x"
-                + this.Settings.ToString("X") + ", verbosity " + verbosity + ", printer " + (CommandLineVars.PrintersName == null ? GenericConst.NULL_TEXT : CommandLineVars.PrintersName[0]) + ".");
+                + this.Settings.ToString("X") + ", verbosity " + verbosity + ", printer " + (CommandLineVars.PrintersName == null ? "from discovery" : CommandLineVars.PrintersName[0]) + ".");
 
             this.PrinterInfoArray = new PrinterInfo[0];
             this.GenerateSettings();
