@@ -15,8 +15,6 @@ namespace Custom.CuPrinterStatusMonitorService
         /// </summary>
         public enum WEvent
         {
-            Information,
-            Warning,
             Error
         }
 
@@ -37,13 +35,12 @@ namespace Custom.CuPrinterStatusMonitorService
         }
 
         /// <summary>
-        /// Writes the text and the exception to the status log: errors and warnings at the level the
-        /// service logs its failures with, information at the running level.
+        /// Writes the text and the exception to the status log, at the level the service logs its
+        /// failures with.
         /// </summary>
         public static void SendLogs(string text, WEvent eventType, Exception exception)
         {
-            byte level = eventType == WEvent.Information ? StatusLogger.ModeRun : StatusLogger.ModeStart;
-            StatusLogger.WriteEntry(StatusLogger.GetCallerName(), level, eventType + ": " + text + " (" + exception.GetType().Name + ": " + exception.Message + ")");
+            StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, eventType + ": " + text + " (" + exception.GetType().Name + ": " + exception.Message + ")");
         }
 
         /// <summary>
