@@ -61,12 +61,13 @@ namespace CuPrinterStatusMonitorServiceCDll
         public static MessageData DataReceiveFromPipe(Stream stream)
         {
             byte[] length = ReadBytes(stream, 4);
-            if (length == null || BitConverter.ToInt32(length, 0) < 0)
+            int count = length == null ? -1 : BitConverter.ToInt32(length, 0);
+            if (count < 0)
             {
                 return null;
             }
 
-            byte[] body = ReadBytes(stream, BitConverter.ToInt32(length, 0));
+            byte[] body = ReadBytes(stream, count);
             if (body == null)
             {
                 return null;
