@@ -11,7 +11,6 @@ namespace CuPrinterStatusMonitorService.Tests
 {
     public class MainServiceTests : ServiceTestBase
     {
-        private const string ServiceKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Custom\CuPrinterStatusMonitorService";
         private readonly TestService service = new TestService();
 
         private MessageData Ask(MessageData.MsgType kind, object value = null)
@@ -141,10 +140,10 @@ namespace CuPrinterStatusMonitorService.Tests
             Registry.SetValue(ServiceKey, "Offline Notification", 1);
             Registry.SetValue(ServiceKey, "Time Send Notifications(Sec)", 0);
             SmtpServer smtp = new SmtpServer(Folder);
-            Registry.SetValue(ServiceKey + @"\Mail", "ServerName", "127.0.0.1");
-            Registry.SetValue(ServiceKey + @"\Mail", "ServerPort", smtp.Port);
-            Registry.SetValue(ServiceKey + @"\Mail", "Address From", "monitor@example.com");
-            Registry.SetValue(ServiceKey + @"\Mail", "Address To", new[] { "admin@example.com" }, RegistryValueKind.MultiString);
+            Registry.SetValue(MailKey, "ServerName", "127.0.0.1");
+            Registry.SetValue(MailKey, "ServerPort", smtp.Port);
+            Registry.SetValue(MailKey, "Address From", "monitor@example.com");
+            Registry.SetValue(MailKey, "Address To", new[] { "admin@example.com" }, RegistryValueKind.MultiString);
             service.Start("-looptime", "300000", "-logverbosity", "6");
             service.PrinterInfoArray = new[] { UsbPrinter("P1") };
             try

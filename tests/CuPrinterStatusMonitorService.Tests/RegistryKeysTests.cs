@@ -7,8 +7,6 @@ namespace CuPrinterStatusMonitorService.Tests
 {
     public class RegistryKeysTests : ServiceTestBase
     {
-        private const string ServiceKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Custom\CuPrinterStatusMonitorService";
-        private const string MailKey = ServiceKey + @"\Mail";
         private readonly RegistryKeys keys = new RegistryKeys();
 
         [Fact]

@@ -8,7 +8,6 @@ namespace CuPrinterStatusMonitorService.Tests
 {
     public class SendEmailTests : ServiceTestBase
     {
-        private const string MailKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Custom\CuPrinterStatusMonitorService\Mail";
         private readonly SmtpServer smtp;
 
         public SendEmailTests()

@@ -22,6 +22,8 @@ namespace CuPrinterStatusMonitorService.Tests
     /// </summary>
     public abstract class ServiceTestBase : IDisposable
     {
+        protected const string ServiceKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Custom\CuPrinterStatusMonitorService";
+        protected const string MailKey = ServiceKey + @"\Mail";
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "CuPrinterStatusMonitorService.Tests", Guid.NewGuid().ToString("N"));
 
         protected ServiceTestBase()
