@@ -189,9 +189,7 @@ namespace CuPrinterStatusMonitorService
                             break;
                         }
                         CuCustomWndAPIWrapError cError = (CuCustomWndAPIWrapError) num;
-                        // The format string has only {0} and {1}, so the description passed as the
-                        // third argument never appears in the log.
-                        StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format("Error n. {0} ({1})", num, cError, cError.ToDescription()));
+                        StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format("Error n. {0} {1} ({2})", num, cError, cError.ToDescription()));
                         // Only the three busy or closed-channel results are treated as passing
                         // conditions worth a retry. Every other error stops the loop at once.
                         if (cError != CuCustomWndAPIWrapError.RESULT_COMMUNICATIONBUSY

@@ -250,9 +250,15 @@ namespace CuPrinterStatusMonitorService
                     return Pipes.CreateAnswer_SetNotifications();
 
                 case MessageData.MsgType.SetStatusPollingTime:
-                    this.LoopTime = Convert.ToInt32(request.ObjectData);
-                    Reg.RegistryKeysWriteStatusPollingTime(this.LoopTime);
-                    this.Timer.Interval = this.LoopTime;
+                    int loopTime = Convert.ToInt32(request.ObjectData);
+                    // As on the command line, a polling time out of range is neither stored nor
+                    // applied.
+                    if (loopTime >= GenericConst.MINPOLLINGTIME && loopTime <= GenericConst.MAXPOLLINGTIME)
+                    {
+                        this.LoopTime = loopTime;
+                        Reg.RegistryKeysWriteStatusPollingTime(loopTime);
+                        this.Timer.Interval = loopTime;
+                    }
                     return Pipes.CreateAnswer_SetStatusPollingTime();
 
                 case MessageData.MsgType.SetStatusNotifications:
@@ -321,9 +327,6 @@ namespace CuPrinterStatusMonitorService
                 catch
                 {
                 }
-                // After the old pipe is dropped, a new listening pipe is created again even while
-                // the service is stopping.
-                asynchro_res = Pipes.CreateServerPipe(ref server, PipeReadCallBk);
             }
 
             StatusLogger.Log(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "Releasing printer notifications.");

@@ -435,9 +435,9 @@ namespace Logging
         public static void Log(string source, byte level, string message)
         {
             WriteEntry(source, level, message);
-            // For levels below logLevel, the caller blocks until the worker has taken everything
-            // from the queue.
-            if (level < logLevel)
+            // For each level that WriteEntry queues, the caller blocks until the worker has taken
+            // everything from the queue.
+            if (level <= logLevel)
             {
                 while (pendingEntries.Count > 0)
                 {
@@ -602,9 +602,10 @@ namespace Logging
                     // Old archives are purged only when a rollover happens, not on a timer.
                     DeleteOldLogs();
 
-                    // The archive name holds the date only, for example status-yyyyMMdd.log in
-                    // BasePath, which is what DeleteOldLogs matches with "status-*.log".
-                    var archivePath = string.Format(@"{0}\status-{1:yyyyMMdd}{2}", BasePath, now, ".log");
+                    // The archive name holds the time to the millisecond, for example
+                    // status-[yyyy-MM-dd HH-mm-ss.fff].log in BasePath, so a second rollover on the
+                    // same day gets a name of its own; DeleteOldLogs matches it with "status-*.log".
+                    var archivePath = string.Format(@"{0}\status-{1}{2}", BasePath, string.Format(ArchiveTimestampFormat, now), ".log");
                     File.Move(ActiveLogPath, archivePath);
                 }
             }

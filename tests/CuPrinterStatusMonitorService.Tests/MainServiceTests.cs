@@ -43,6 +43,18 @@ namespace CuPrinterStatusMonitorService.Tests
         }
 
         [Fact]
+        public void AStoppedServiceNoLongerListensToItsPipe()
+        {
+            service.Start("-looptime", "300000");
+            service.Stop();
+
+            using (NamedPipeClientStream client = new NamedPipeClientStream(".", Pipes.PIPE_NAME, PipeDirection.InOut))
+            {
+                Assert.Throws<System.TimeoutException>(() => client.Connect(500));
+            }
+        }
+
+        [Fact]
         public void ASetRequestIsStoredAndAGetRequestReturnsIt()
         {
             service.Start("-looptime", "300000");
@@ -73,6 +85,14 @@ namespace CuPrinterStatusMonitorService.Tests
             {
                 service.Stop();
             }
+        }
+
+        [Fact]
+        public void APollingTimeOutOfRangeIsAnsweredButNeitherStoredNorApplied()
+        {
+            Assert.Equal(MessageData.MsgType.SetStatusPollingTime, Ask(MessageData.MsgType.SetStatusPollingTime, 0).MessageType);
+
+            Assert.Equal(GenericConst.MINPOLLINGTIME, new RegistryKeys().RegistryKeysReadStatusPollingTime());
         }
 
         [Fact]

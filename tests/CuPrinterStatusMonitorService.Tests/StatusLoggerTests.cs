@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Logging;
@@ -27,6 +29,31 @@ namespace CuPrinterStatusMonitorService.Tests
 
             WaitForLogLine("kept");
             Assert.DoesNotContain(LogLines(), l => l.Contains("too detailed"));
+        }
+
+        [Fact]
+        public void EachLineThatLogQueuesIsTakenBeforeLogReturns()
+        {
+            StatusLogger.LogLevel = StatusLogger.DefaultLevel;
+
+            StatusLogger.Log("src", StatusLogger.DefaultLevel, "first");
+            // The worker writes a batch before it takes the next, so "first" is in the file once
+            // "second" has been taken.
+            StatusLogger.Log("src", StatusLogger.DefaultLevel, "second");
+
+            Assert.Contains(LogLines(), l => l.Contains("first"));
+        }
+
+        [Fact]
+        public void ASecondRolloverOnTheSameDayKeepsBothArchives()
+        {
+            File.WriteAllBytes(StatusLogger.ActiveLogPath, new byte[StatusLogger.MaxLogFileSize]);
+            File.WriteAllText(Path.Combine(Folder, string.Format("status-{0:yyyyMMdd}.log", DateTime.Now)), "first rollover");
+
+            StatusLogger.WriteEntry("src", 1, "after rollover");
+
+            WaitForLogLine("after rollover");
+            Assert.Equal(2, Directory.GetFiles(Folder, "status-*.log").Length);
         }
     }
 }

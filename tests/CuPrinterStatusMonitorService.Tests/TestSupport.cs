@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using CuPrinterStatusMonitorService;
 using Logging;
@@ -32,6 +31,7 @@ namespace CuPrinterStatusMonitorService.Tests
             Environment.SetEnvironmentVariable("WMI_FOLDER", Path.Combine(Folder, "wmi"));
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Custom\CuPrinterStatusMonitorService", false);
             StatusLogger.StartWorker();
+            StatusLogger.BasePath = Folder;
             StatusLogger.ActiveLogPath = Path.Combine(Folder, "status.log");
             StatusLogger.LogLevel = StatusLogger.ModeFinal;
         }
@@ -93,14 +93,9 @@ namespace CuPrinterStatusMonitorService.Tests
             OnStart(args);
         }
 
-        /// <summary>
-        /// OnStop leaves a new listening pipe behind, which ends with the process on Windows; here
-        /// the next test's service needs the pipe's name, so it is closed.
-        /// </summary>
         public void Stop()
         {
             OnStop();
-            ((IDisposable)typeof(MainService).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this)).Dispose();
         }
     }
 
