@@ -15,8 +15,8 @@ namespace CuPrinterStatusMonitorService
     public partial class CuCustomWndAPI
     {
         /// <summary>
-        /// Chosen once in Init from the OS bitness and then passed to LoadLibrary; the x64 and x86
-        /// names are never assigned in the code shown.
+        /// Chosen once in Init from the bitness of this process and then passed to LoadLibrary;
+        /// the x64 and x86 names are never assigned in the code shown.
         /// </summary>
         private static string g_dllName;
         private static string sDllName_x64;
@@ -111,7 +111,7 @@ namespace CuPrinterStatusMonitorService
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "CuCustomWndAPI.Init()");
             // The library must match the bitness of the process that loads it, so the choice of
             // the x64 or x86 file is made here.
-            if (OSManager.GetSystemVersion().Is64Bit)
+            if (OSManager.GetSystemVersion().Is64Bit && Environment.Is64BitProcess)
             {
                 g_dllName = sDllName_x64;
             }

@@ -47,6 +47,10 @@ namespace CuPrinterStatusMonitorService
         /// </summary>
         private AsyncCallback PipeReadCallBk;
         /// <summary>
+        /// The WMI watcher that InitTimer starts and OnStop stops.
+        /// </summary>
+        private ManagementEventWatcher watcher;
+        /// <summary>
         /// Variable de travail pour l'ouverture de la clef dans la base de registre
         /// </summary>
         private static RegistryKeys Reg = new RegistryKeys();
@@ -313,6 +317,12 @@ namespace CuPrinterStatusMonitorService
                 this.Timer.Dispose();
             }
 
+            if (watcher != null)
+            {
+                watcher.Stop();
+                watcher.Dispose();
+            }
+
             if (FeatureSwitches.FeatureEnabled)
             {
                 // A failing Dispose or Close is swallowed so shutdown goes on to release the
@@ -405,8 +415,18 @@ namespace CuPrinterStatusMonitorService
                 server = null;
                 asynchro_res = Pipes.CreateServerPipe(ref server, PipeReadCallBk);
             }
-            catch 
-            { }
+            catch (Exception Ex)
+            {
+                // A pipe that OnStop disposed stays closed; after any other failure the next
+                // client gets a fresh listening pipe, as after a request that was served.
+                if (server != null && !(Ex is ObjectDisposedException))
+                {
+                    StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, "Pipe request failed: " + Ex.Message);
+                    server.Close();
+                    server = null;
+                    asynchro_res = Pipes.CreateServerPipe(ref server, PipeReadCallBk);
+                }
+            }
         }
 
         /// <summary>
@@ -577,7 +597,7 @@ namespace CuPrinterStatusMonitorService
         {
             // Watches WMI creation events for Win32_PrinterConfiguration instances; each event
             // marks the configuration as modified for IsChangedSomething to pick up.
-            ManagementEventWatcher watcher = new ManagementEventWatcher();
+            watcher = new ManagementEventWatcher();
 
             WqlEventQuery query = new WqlEventQuery("select * from __InstanceCreationEvent" + " where TargetInstance isa \"Win32_printerconfiguration\"");
 

@@ -817,11 +817,14 @@ namespace CuPrinterStatusMonitorService
                 if (rkLocal == null)
                     return false;
 
-                // With a null strKey, strRegPath is removed with DeleteSubKeyTree called on the
-                // key that was just opened from that same path. With a non-null strKey, only that
-                // child key is removed.
+                // With a null strKey, strRegPath itself is removed, as the last child of its parent
+                // path. With a non-null strKey, only that child key is removed.
                 if (strKey == null)
-                    rkLocal.DeleteSubKeyTree(strRegPath);
+                {
+                    rkLocal.Close();
+                    int cut = strRegPath.LastIndexOf('\\');
+                    return DeleteKeyAndSubKeys(rh, strRegPath.Substring(0, Math.Max(cut, 0)), strRegPath.Substring(cut + 1));
+                }
                 else if (!ProjectInstaller.KeyIsNullOrEmpty(strKey))
                     ProjectInstaller.DeleteRegistrySubKeyIfExists(rkLocal, strKey);
 
@@ -871,11 +874,11 @@ namespace CuPrinterStatusMonitorService
                 for (int i = 0; i < keys.Length; i++)
                 {
                     string ky;
-                    // The subkey handles opened here are only used for their Name and are not
-                    // closed in this loop.
+                    // Each subkey handle opened here is only used for its Name, then closed.
                     rkCurrent = ProjectInstaller.GetRegistrySubkey(rkLocal, keys[i]);
 
                     ky = rkCurrent.Name;
+                    rkCurrent.Close();
                     // Skips the parent path and its trailing backslash in the full key name. With
                     // Name "HKEY_LOCAL_MACHINE\SOFTWARE\Custom\CuPrinterStatusMonitorService\Mail"
                     // and strRegPath "SOFTWARE\Custom\CuPrinterStatusMonitorService", loc points
@@ -888,7 +891,8 @@ namespace CuPrinterStatusMonitorService
             }
             catch (Exception)
             {
-
+                if (rkLocal != null)
+                    rkLocal.Close();
             }
 
             return list.ToArray();

@@ -98,7 +98,7 @@ namespace CuPrinterStatusMonitorService
         /// <summary>
         /// Deserialized instances write no log entry, and their CErrorCode reads ERR_NO.
         /// </summary>
-        protected ServiceException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected ServiceException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
         {
             m_strData = "ee";
         }

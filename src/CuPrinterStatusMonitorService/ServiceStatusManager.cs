@@ -11,7 +11,11 @@ namespace CuPrinterStatusMonitorService
     {
         IntPtr ServiceHandle = IntPtr.Zero;
 
-        Win32.ServiceStatus ServiceStatus = new Win32.ServiceStatus();  
+        /// <summary>
+        /// The handle that SetServiceStatus takes can't be queried, so this record is the service's
+        /// own: it starts as a service in its own process and keeps what the last SetStatus set.
+        /// </summary>
+        Win32.ServiceStatus ServiceStatus = new Win32.ServiceStatus { dwServiceType = Win32.SERVICE_WIN32_OWN_PROCESS };
 
         public ServiceStatusManager(IntPtr handle)
         {
@@ -21,9 +25,7 @@ namespace CuPrinterStatusMonitorService
         public void SetStatus(Win32.ServiceState ssvalue)
         {
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, "Setting service status: " + ssvalue);
-            // Refreshing the fields first means only the wait hint and state change, while the
-            // rest keeps what the service control manager holds.
-            Win32.QueryServiceStatus(ServiceHandle, ref ServiceStatus);
+            // Only the wait hint and state change; the rest keeps what the record holds.
             // The hint is in milliseconds, so 100000 gives the service control manager 100 seconds
             // before the next status update is due.
             ServiceStatus.dwWaitHint = 100000;
@@ -33,7 +35,6 @@ namespace CuPrinterStatusMonitorService
 
         public Win32.ServiceState GetStatus()
         {
-            Win32.QueryServiceStatus(ServiceHandle, ref ServiceStatus);            
             return ServiceStatus.dwCurrentState;
         }
     }

@@ -167,7 +167,7 @@ namespace CuPrinterStatusMonitorService {
 				{
 					if ((dwSettings & GenericConst.SETTINGS_COM_KEEP_OPEN_CESMLM) != 0u)
 					{
-						FreeLibrary(hModule);
+						ReleasePointers();
 					}
 					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(8, 1783888345, 6), num));
 					return GetStatus.Errors.ERR_COMMUNICATION;
@@ -177,7 +177,7 @@ namespace CuPrinterStatusMonitorService {
 				num = deviceStatus.Invoke(printerNumber, out dwStatus, out outPortStatus);
 				if ((dwSettings & GenericConst.SETTINGS_COM_KEEP_OPEN_CESMLM) != 0u)
 				{
-					FreeLibrary(hModule);
+					ReleasePointers();
 				}
 				if (num == 0u)
 				{
@@ -228,11 +228,12 @@ namespace CuPrinterStatusMonitorService {
 					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 1, '¸', 2035313766), pinfo.PrinterName, outPortStatus));
 					return GetStatus.Errors.ERR_COMMUNICATION;
 				}
-				// Status is read only after a successful open, and the handle is closed only after
-				// status succeeded. Each early return frees the module it loaded.
+				// Status is read only after a successful open, and the opened handle is closed
+				// whether status succeeded or not. Each early return frees the module it loaded.
 				num = printerStatus.Invoke(printerHandle, out dwStatus, out outPortStatus);
 				if (num != 0u)
 				{
+					printerClose.Invoke(printerHandle, out uint closePortStatus);
 					FreeLibrary(hEthModule);
 					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 7, '\u009E', 1760445401), pinfo.PrinterName, outPortStatus));
 					return GetStatus.Errors.ERR_COMMUNICATION;

@@ -26,7 +26,7 @@ namespace System.Management
             @"^\s*select\s+\*\s+from\s+__InstanceCreationEvent\s+where\s+TargetInstance\s+isa\s+(['""])(\w+)\1\s*$",
             RegexOptions.IgnoreCase);
 
-        private Thread thread;
+        private CancellationTokenSource watching;
 
         public WqlEventQuery Query { get; set; }
 
@@ -41,23 +41,32 @@ namespace System.Management
             Match match = CreationQuery.Match(Query?.QueryString ?? "");
             if (!match.Success)
                 throw new ManagementException("Invalid query");
-            if (thread != null)
+            if (watching != null)
                 return;
             string className = match.Groups[2].Value;
             var seen = new HashSet<string>(WmiFolder.InstanceFiles(className));
+            watching = new CancellationTokenSource();
+            CancellationToken stop = watching.Token;
             // The thread keeps the watcher alive, since callers need not keep a reference to it.
-            thread = new Thread(() => Watch(className, seen)) { IsBackground = true, Name = "WMI stand-in watcher" };
-            thread.Start();
+            new Thread(() => Watch(className, seen, stop)) { IsBackground = true, Name = "WMI stand-in watcher" }.Start();
         }
 
-        private void Watch(string className, HashSet<string> seen)
+        /// <summary>Ends the watch that Start began; no event is raised after it.</summary>
+        public void Stop()
         {
-            while (true)
+            watching?.Cancel();
+            watching = null;
+        }
+
+        public void Dispose() => Stop();
+
+        private void Watch(string className, HashSet<string> seen, CancellationToken stop)
+        {
+            while (!stop.WaitHandle.WaitOne(1000))
             {
-                Thread.Sleep(1000);
                 foreach (string file in WmiFolder.InstanceFiles(className))
                 {
-                    if (!seen.Add(file))
+                    if (stop.IsCancellationRequested || !seen.Add(file))
                         continue;
                     try
                     {

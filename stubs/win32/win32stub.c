@@ -120,10 +120,13 @@ typedef struct {
 static struct { int used; HANDLE h; SERVICE_STATUS s; } svc[MAX_SERVICES];
 static pthread_mutex_t svc_lock = PTHREAD_MUTEX_INITIALIZER;
 
+#define SERVICE_WIN32 0x30             /* own or shared process */
+
 BOOL SetServiceStatus(HANDLE h, SERVICE_STATUS *s)
 {
     int i, slot = -1;
-    if (s == NULL) return FALSE;
+    if (s == NULL || !(s->dwServiceType & SERVICE_WIN32))
+        return FALSE;                   /* Windows: ERROR_INVALID_DATA */
     pthread_mutex_lock(&svc_lock);
     for (i = 0; i < MAX_SERVICES; i++) {
         if (svc[i].used && svc[i].h == h) { slot = i; break; }

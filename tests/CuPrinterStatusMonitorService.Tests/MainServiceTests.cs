@@ -18,6 +18,18 @@ namespace CuPrinterStatusMonitorService.Tests
             return service.CheckMessageDataComand(new MessageData(kind, value));
         }
 
+        /// <summary>One request as a pipe client sends it; a client that leaves at once reads no answer.</summary>
+        private static MessageData AskThroughThePipe(MessageData.MsgType kind, bool waitForTheAnswer = true)
+        {
+            using (NamedPipeClientStream client = new NamedPipeClientStream(".", Pipes.PIPE_NAME, PipeDirection.InOut))
+            {
+                client.Connect(5000);
+                byte[] request = ProjectInstaller.PackMessage(new MessageData(kind, null), 0, 0);
+                client.Write(request, 0, request.Length);
+                return waitForTheAnswer ? MessageData.DataReceiveFromPipe(client) : null;
+            }
+        }
+
         [Fact]
         public void TheServiceStartsAnswersItsPipeAndStops()
         {
@@ -25,18 +37,15 @@ namespace CuPrinterStatusMonitorService.Tests
             WaitForLogLine("Service started.");
             Assert.Equal(500, Registry.GetValue(ServiceKey, "Status Polling Time", null));
             Assert.Equal(300000, service.LoopTime);
+            // The stand-in's service control manager holds the state that the service set.
+            Win32.ServiceStatus status = new Win32.ServiceStatus();
+            Assert.True(Win32.QueryServiceStatus(service.ServiceHandle, ref status));
+            Assert.Equal(Win32.ServiceState.SERVICE_RUNNING, status.dwCurrentState);
 
-            using (NamedPipeClientStream client = new NamedPipeClientStream(".", Pipes.PIPE_NAME, PipeDirection.InOut))
-            {
-                client.Connect(5000);
-                byte[] request = ProjectInstaller.PackMessage(new MessageData(MessageData.MsgType.GetTimeNotifications, null), 0, 0);
-                client.Write(request, 0, request.Length);
+            MessageData answer = AskThroughThePipe(MessageData.MsgType.GetTimeNotifications);
 
-                MessageData answer = MessageData.DataReceiveFromPipe(client);
-
-                Assert.Equal(MessageData.MsgType.GetTimeNotifications, answer.MessageType);
-                Assert.Equal(GenericConst.PROP_NOTIFICATIONS_TIMEDEFAULT, answer.ObjectData);
-            }
+            Assert.Equal(MessageData.MsgType.GetTimeNotifications, answer.MessageType);
+            Assert.Equal(GenericConst.PROP_NOTIFICATIONS_TIMEDEFAULT, answer.ObjectData);
 
             service.Stop();
             WaitForLogLine("Releasing printer notifications.");
@@ -51,6 +60,23 @@ namespace CuPrinterStatusMonitorService.Tests
             using (NamedPipeClientStream client = new NamedPipeClientStream(".", Pipes.PIPE_NAME, PipeDirection.InOut))
             {
                 Assert.Throws<System.TimeoutException>(() => client.Connect(500));
+            }
+        }
+
+        [Fact]
+        public void AClientThatLeavesBeforeItsAnswerLeavesThePipeToTheNext()
+        {
+            service.Start("-looptime", "300000", "-logverbosity", "6");
+            try
+            {
+                AskThroughThePipe(MessageData.MsgType.PrintersData, waitForTheAnswer: false);
+                WaitForLogLine("Pipe request failed");
+
+                Assert.Equal(MessageData.MsgType.GetTimeNotifications, AskThroughThePipe(MessageData.MsgType.GetTimeNotifications).MessageType);
+            }
+            finally
+            {
+                service.Stop();
             }
         }
 

@@ -39,6 +39,16 @@ namespace CuPrinterStatusMonitorService.Tests
         }
 
         [Fact]
+        public void DeletingAKeyWithoutAChildNameRemovesTheKeyWithItsSubkeys()
+        {
+            keys.RegistryKeysReadEmailParams();
+
+            Assert.True(RegistryKeys.DeleteKeyAndSubKeys(RegistryHive.LocalMachine, @"SOFTWARE\Custom\CuPrinterStatusMonitorService", null));
+
+            Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Custom\CuPrinterStatusMonitorService"));
+        }
+
+        [Fact]
         public void TheMailKeyIsSeededAndItsPasswordStoredEncrypted()
         {
             var seeded = keys.RegistryKeysReadEmailParams();

@@ -53,6 +53,8 @@ namespace CuPrinterStatusMonitorService.Tests
             Assert.Contains("Warning: 1 attachment(s) not found.", message);
             Assert.Contains("filename=attached.txt", message);
             Assert.Contains(System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("attached text")), message);
+            // Once sent, the attached file is released.
+            new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]

@@ -88,6 +88,8 @@ namespace CuPrinterStatusMonitorService.Tests
     /// <summary>The service as the service host drives it.</summary>
     public class TestService : MainService
     {
+        public new IntPtr ServiceHandle => base.ServiceHandle;
+
         public void Start(params string[] args)
         {
             OnStart(args);

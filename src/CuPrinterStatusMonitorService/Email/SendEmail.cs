@@ -129,7 +129,8 @@ namespace CuPrinterStatusMonitorService.Email
 
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "Email subject " + mail.Subject);
             // Only Send is guarded. Its exceptions are logged and turned into a return code rather
-            // than reaching the caller.
+            // than reaching the caller. Either way the message, with its attached files, and the
+            // client are released.
             try
             {
                 smtp.Send(mail);            
@@ -141,6 +142,13 @@ namespace CuPrinterStatusMonitorService.Email
               
                 StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, "SendEmail:" + eSendSMTP);
                 return SMTPParams.SMTPParamsError.ERR_SENDING_EMAIL;
+            }
+            finally
+            {
+                // Mono's MailMessage.Dispose leaves the attachments open, so they go first.
+                mail.Attachments.Dispose();
+                mail.Dispose();
+                smtp.Dispose();
             }
 
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "email successfully");
