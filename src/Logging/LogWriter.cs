@@ -150,14 +150,13 @@ namespace Logging
 				Directory.CreateDirectory(LogDirectory);
 			}
 			LogFileName = LogDirectory + DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 5, '*', 2035313985);
-			// The worker is started only once, on the first initialization that finds no queue.
-			if (queue == null)
+			// The worker is started only once, by the first initialization that swaps a queue in.
+			if (Interlocked.CompareExchange(ref queue, new List<RecordBase>(), null) == null)
 			{
 				// Queue access is guarded by a spin lock on queueLock, where 0 means free and 1
 				// means held. Every add or swap must take it with CompareExchange and release it
 				// with Exchange back to 0, or the producers and the worker can race on the list.
 				SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
-				queue = new List<RecordBase>();
 				// Both events are manual-reset, so they are cleared before the new worker starts.
 				// Otherwise a stop signalled earlier would end the new worker at once.
 				stopEvent.Reset();
@@ -206,8 +205,11 @@ namespace Logging
 			List<RecordBase> pending = new List<RecordBase>();
 			List<NameRecord> textRecords = new List<NameRecord>();
 			List<DataRecord> dataRecords = new List<DataRecord>();
-			while (!stopEvent.WaitOne(1))
+			// The records still queued when the stop is seen are written in one last batch.
+			bool stopping = false;
+			while (!stopping)
 			{
+				stopping = stopEvent.WaitOne(1);
 				// Count is read without the lock. It only decides whether to take the lock;
 				// anything added in the meantime is picked up on the next pass.
 				if (queue.Count > 0)
@@ -263,8 +265,7 @@ namespace Logging
 				}
 				while (DateTime.Now.Subtract(start).TotalMilliseconds < timeout);
 			}
-			// StopWorker waits on this signal. Records still in the queue when the stop is seen
-			// are left unwritten.
+			// StopWorker waits on this signal, set once the last batch is written.
 			stoppedEvent.Set();
 		}
 
@@ -275,7 +276,7 @@ namespace Logging
 			for (int i = 0; i < files.Length; i++)
 			{
 				FileInfo file = files[i];
-				if (file.LastWriteTime < DateTime.Now.AddDays(2.0))
+				if (file.LastWriteTime < DateTime.Now.AddDays(-2.0))
 				{
 					file.Delete();
 				}
@@ -468,29 +469,30 @@ namespace Logging
 		private static void WriteTextRecords(NameRecord[] records)
 		{
 			DateTime now = DateTime.Now;
-			// The log is rotated once it reaches 20 MB (20971520 = 20 × 1024 × 1024). Old archives
-			// are removed before the current file is moved aside.
-			if (File.Exists(LogFileName) && new FileInfo(LogFileName).Length >= RotateThresholdBytes)
-			{
-				DeleteOldArchives();
-				// The archive name carries the timestamp to the millisecond, so rotations within
-				// the same second still get distinct names.
-				string archiveName = string.Concat(LogDirectory, DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 0, '\u00AD', 2035314023), string.Format(DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 8, 'C', 2035314027), now), DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 3, '<', 1760444609));
-				File.Move(LogFileName, archiveName);
-			}
-			// A new file gets its header from a separate writer that is closed before the append
-			// below reopens the file.
-			if (!File.Exists(LogFileName))
-			{
-				using (StreamWriter writer = File.CreateText(LogFileName))
-				{
-					string prefix = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(2, typeof(CuPrinterStatusMonitorService.Win32.EFileShare), 1311898073), now);
-					WriteHeader(writer, prefix);
-				}
-			}
-			// Write failures for a batch are swallowed, and that batch's lines are lost.
+			// Write failures for a batch, a failed rotation or header among them, are swallowed, and
+			// that batch's lines are lost; the worker goes on.
 			try
 			{
+				// The log is rotated once it reaches 20 MB (20971520 = 20 × 1024 × 1024). Old archives
+				// are removed before the current file is moved aside.
+				if (File.Exists(LogFileName) && new FileInfo(LogFileName).Length >= RotateThresholdBytes)
+				{
+					DeleteOldArchives();
+					// The archive name carries the timestamp to the millisecond, so rotations within
+					// the same second still get distinct names.
+					string archiveName = string.Concat(LogDirectory, DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 0, '\u00AD', 2035314023), string.Format(DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 8, 'C', 2035314027), now), DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 3, '<', 1760444609));
+					File.Move(LogFileName, archiveName);
+				}
+				// A new file gets its header from a separate writer that is closed before the append
+				// below reopens the file.
+				if (!File.Exists(LogFileName))
+				{
+					using (StreamWriter writer = File.CreateText(LogFileName))
+					{
+						string prefix = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(2, typeof(CuPrinterStatusMonitorService.Win32.EFileShare), 1311898073), now);
+						WriteHeader(writer, prefix);
+					}
+				}
 				using (StreamWriter writer = File.AppendText(LogFileName))
 				{
 					NameRecord[] array = records;

@@ -365,6 +365,9 @@ namespace Logging
                 catch (Exception)
                 {
                 }
+                // A ServiceException keeps its own error code.
+                if (e is ServiceException)
+                    throw;
                 throw new ServiceException(ServiceException.ServiceError.ERR_GENERIC, e.ToString());
             }
             return nStatus;
@@ -397,6 +400,9 @@ namespace Logging
                         Marshal.FreeHGlobal(pBuffer);
                     if (hPrinter != IntPtr.Zero)
                         Win32.ClosePrinter(hPrinter);
+                    // Released here, so the outer catch does not release them again.
+                    pBuffer = IntPtr.Zero;
+                    hPrinter = IntPtr.Zero;
                     throw new ServiceException(ServiceException.ServiceError.ERR_SET_PRINTER, e.ToString());
                 }
 
@@ -417,6 +423,9 @@ namespace Logging
                 catch (Exception)
                 {
                 }
+                // A ServiceException keeps its own error code.
+                if (e is ServiceException)
+                    throw;
                 throw new ServiceException(ServiceException.ServiceError.ERR_GENERIC, e.ToString());
             }
         }

@@ -172,13 +172,13 @@ namespace Logging
 
             // The queue and worker are created only once. A repeated call after initialization
             // only recomputes the paths.
-            if (pendingEntries == null)
+            // Only the caller that swaps the first queue in starts the worker.
+            if (Interlocked.CompareExchange(ref pendingEntries, new List<RecordBase>(), null) == null)
             {
                 // queueLock is a spin lock: 0 means free and 1 means held. Every path that takes
                 // it with CompareExchange must hand it back with Exchange to 0, or all later
                 // writers spin forever.
                 SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
-                pendingEntries = new List<RecordBase>();
 
                 // Both events are manual-reset and stay signalled after a stop, so they must be
                 // cleared before a new worker starts, or it would exit at once.
@@ -239,14 +239,18 @@ namespace Logging
             List<NameRecord> nameRecords;
             List<DataRecord> dataRecords;
             DateTime start;
+            bool stopping;
 
             delay = RetryDelay;
             entries = new List<RecordBase>();
             nameRecords = new List<NameRecord>();
             dataRecords = new List<DataRecord>();
 
-            while (!stopEvent.WaitOne(1))
+            // The entries still queued when the stop is seen are written in one last batch.
+            stopping = false;
+            while (!stopping)
             {
+                stopping = stopEvent.WaitOne(1);
                 if (pendingEntries.Count > 0)
                 {
                     SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
@@ -436,10 +440,10 @@ namespace Logging
         {
             WriteEntry(source, level, message);
             // For each level that WriteEntry queues, the caller blocks until the worker has taken
-            // everything from the queue.
-            if (level <= logLevel)
+            // everything from the queue, or until StopWorker has ended the worker.
+            if (currentLevel == 1 && level <= logLevel)
             {
-                while (pendingEntries.Count > 0)
+                while (pendingEntries.Count > 0 && workerThread != null)
                 {
                     Thread.Sleep(25);
                 }
@@ -592,36 +596,38 @@ namespace Logging
         {
             var now = DateTime.Now;
 
-            if (File.Exists(ActiveLogPath))
-            {
-                var logFile = new FileInfo(ActiveLogPath);
-                // MaxLogFileSize is 10 * 1024 * 1024 bytes. The size is checked once per batch, so
-                // a file can grow past it by one batch before archiving.
-                if (logFile.Length >= MaxLogFileSize)
-                {
-                    // Old archives are purged only when a rollover happens, not on a timer.
-                    DeleteOldLogs();
-
-                    // The archive name holds the time to the millisecond, for example
-                    // status-[yyyy-MM-dd HH-mm-ss.fff].log in BasePath, so a second rollover on the
-                    // same day gets a name of its own; DeleteOldLogs matches it with "status-*.log".
-                    var archivePath = string.Format(@"{0}\status-{1}{2}", BasePath, string.Format(ArchiveTimestampFormat, now), ".log");
-                    File.Move(ActiveLogPath, archivePath);
-                }
-            }
-
-            // A missing file, whether new or just archived, is created with the version header
-            // before any entries are appended.
-            if (!File.Exists(ActiveLogPath))
-            {
-                using (var headerWriter = File.CreateText(ActiveLogPath))
-                {
-                    WriteHeader(headerWriter, string.Format(TimestampFormat, now));
-                }
-            }
-
+            // A rollover or header that fails is caught with the batch's own write failures,
+            // so the worker goes on.
             try
             {
+                if (File.Exists(ActiveLogPath))
+                {
+                    var logFile = new FileInfo(ActiveLogPath);
+                    // MaxLogFileSize is 10 * 1024 * 1024 bytes. The size is checked once per batch, so
+                    // a file can grow past it by one batch before archiving.
+                    if (logFile.Length >= MaxLogFileSize)
+                    {
+                        // Old archives are purged only when a rollover happens, not on a timer.
+                        DeleteOldLogs();
+
+                        // The archive name holds the time to the millisecond, for example
+                        // status-[yyyy-MM-dd HH-mm-ss.fff].log in BasePath, so a second rollover on the
+                        // same day gets a name of its own; DeleteOldLogs matches it with "status-*.log".
+                        var archivePath = string.Format(@"{0}\status-{1}{2}", BasePath, string.Format(ArchiveTimestampFormat, now), ".log");
+                        File.Move(ActiveLogPath, archivePath);
+                    }
+                }
+
+                // A missing file, whether new or just archived, is created with the version header
+                // before any entries are appended.
+                if (!File.Exists(ActiveLogPath))
+                {
+                    using (var headerWriter = File.CreateText(ActiveLogPath))
+                    {
+                        WriteHeader(headerWriter, string.Format(TimestampFormat, now));
+                    }
+                }
+
                 using (var writer = File.AppendText(ActiveLogPath))
                 {
                     foreach (var entry in records)

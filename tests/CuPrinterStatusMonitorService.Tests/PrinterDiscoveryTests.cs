@@ -86,7 +86,7 @@ namespace CuPrinterStatusMonitorService.Tests
 
             var error = Assert.Throws<ServiceException>(() => PrinterDiscovery.ApplyPrinterStatus(ref printer, 0, 0));
 
-            Assert.Equal(ServiceException.ServiceError.ERR_GENERIC, error.CErrorCode);
+            Assert.Equal(ServiceException.ServiceError.ERR_OPEN_PRINTER, error.CErrorCode);
         }
 
         [Fact]

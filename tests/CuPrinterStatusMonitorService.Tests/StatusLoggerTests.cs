@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using Logging;
 using Xunit;
 
@@ -54,6 +57,50 @@ namespace CuPrinterStatusMonitorService.Tests
 
             WaitForLogLine("after rollover");
             Assert.Equal(2, Directory.GetFiles(Folder, "status-*.log").Length);
+        }
+
+        [Fact]
+        public void ARolloverThatFailsLosesItsBatchButNotTheWorker()
+        {
+            File.WriteAllBytes(StatusLogger.ActiveLogPath, new byte[StatusLogger.MaxLogFileSize]);
+            StatusLogger.BasePath = Path.Combine(Folder, "gone");
+
+            StatusLogger.Log("src", 1, "lost with its batch");
+            Thread.Sleep(200);
+            StatusLogger.BasePath = Folder;
+            StatusLogger.WriteEntry("src", 1, "after the failed rollover");
+
+            WaitForLogLine("after the failed rollover");
+        }
+
+        [Fact]
+        public void ALogCallAfterStopWorkerReturns()
+        {
+            StatusLogger.StopWorker();
+            try
+            {
+                Assert.True(Task.Run(() => StatusLogger.Log("src", 1, "after the stop")).Wait(5000));
+            }
+            finally
+            {
+                // The tests after this one log through a new queue and worker.
+                typeof(StatusLogger).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                typeof(StatusLogger).GetField("pendingEntries", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                StatusLogger.StartWorker();
+            }
+        }
+
+        [Fact]
+        public void TheCommLogWorkerOutlivesALogFileItCannotCreate()
+        {
+            LogWriter.WriteEntry("src", 0, "first");
+            LogWriter.LogFileName = Path.Combine(Folder, "missing", "comm.log");
+            Thread.Sleep(1000);
+
+            LogWriter.LogFileName = Path.Combine(Folder, "comm.log");
+            LogWriter.WriteEntry("src", 0, "second");
+
+            Assert.True(WaitUntil(() => File.Exists(LogWriter.LogFileName)));
         }
     }
 }
