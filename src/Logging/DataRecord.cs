@@ -2,35 +2,31 @@ namespace Logging
 {
 	internal sealed class DataRecord : RecordBase
 	{
-		private string priority;
+		private string path;
 
-		private byte[] label;
+		private byte[] data;
 
-		/// <summary>
-		/// Separate from the base byte Priority; a RecordBase-typed reference never sees this
-		/// value.
-		/// </summary>
-		public new string Priority
+		public string Path
 		{
 			get
 			{
-				return priority;
+				return path;
 			}
 			set
 			{
-				priority = value;
+				path = value;
 			}
 		}
 
-		public new byte[] Label
+		public byte[] Data
 		{
 			get
 			{
-				return label;
+				return data;
 			}
 			set
 			{
-				label = value;
+				data = value;
 			}
 		}
 	}

@@ -348,11 +348,10 @@ namespace Logging
 				return;
 			}
 			NameRecord record = new NameRecord();
-			((RecordBase)record).Priority = level;
-			((RecordBase)record).Label = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(7, typeof(CuPrinterStatusMonitorService.MainService), 1311898076), now);
-			// The timestamp goes in Label and the text in this field, and the writer joins them
-			// when it writes the line.
-			record.Priority = text;
+			record.Level = level;
+			record.Timestamp = string.Format(DeepSeaObfuscator.ObfuscationAttribute.FeatureSet.DecodeString(7, typeof(CuPrinterStatusMonitorService.MainService), 1311898076), now);
+			// The writer joins the timestamp and the text when it writes the line.
+			record.Text = text;
 			SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
 			queue.Add(record);
 			Interlocked.Exchange(ref queueLock, 0);
@@ -394,9 +393,9 @@ namespace Logging
 			title = string.Format(DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 8, 'ç', 2035313803), title, count);
 			string headerText = string.Format(DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 7, 'î', 1760445287), source, indent + title);
 			NameRecord record = new NameRecord();
-			((RecordBase)record).Priority = level;
-			((RecordBase)record).Label = timestamp;
-			record.Priority = headerText;
+			record.Level = level;
+			record.Timestamp = timestamp;
+			record.Text = headerText;
 			SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
 			queue.Add(record);
 			Interlocked.Exchange(ref queueLock, 0);
@@ -422,9 +421,9 @@ namespace Logging
 				if (textPart.Length == bytesPerLine)
 				{
 					record = new NameRecord();
-					((RecordBase)record).Priority = level;
-					((RecordBase)record).Label = timestamp;
-					record.Priority = hexPart + separator + textPart;
+					record.Level = level;
+					record.Timestamp = timestamp;
+					record.Text = hexPart + separator + textPart;
 					SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
 					queue.Add(record);
 					Interlocked.Exchange(ref queueLock, 0);
@@ -443,9 +442,9 @@ namespace Logging
 				separator += DeepSeaObfuscator.ObfuscationAttribute.AssemblyHelper.DecodeString(level, 1783888201, 5);
 			}
 			record = new NameRecord();
-			((RecordBase)record).Priority = level;
-			((RecordBase)record).Label = timestamp;
-			record.Priority = string.Concat(hexPart, separator, textPart);
+			record.Level = level;
+			record.Timestamp = timestamp;
+			record.Text = string.Concat(hexPart, separator, textPart);
 			SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
 			queue.Add(record);
 			Interlocked.Exchange(ref queueLock, 0);
@@ -459,9 +458,9 @@ namespace Logging
 				DataRecord record = array[i];
 				// A data record is written only when its path is free. An existing file is never
 				// overwritten.
-				if (!File.Exists(record.Priority))
+				if (!File.Exists(record.Path))
 				{
-					File.WriteAllBytes(record.Priority, record.Label);
+					File.WriteAllBytes(record.Path, record.Data);
 				}
 			}
 		}
@@ -499,13 +498,13 @@ namespace Logging
 					for (int i = 0; i < array.Length; i++)
 					{
 						NameRecord record = array[i];
-						if (File.Exists(record.Priority))
+						if (File.Exists(record.Text))
 						{
 							writer.WriteLine(DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 4, 'f', 2035314136));
 						}
 						else
 						{
-							writer.WriteLine(((RecordBase)record).Label + record.Priority);
+							writer.WriteLine(record.Timestamp + record.Text);
 						}
 					}
 				}

@@ -2,20 +2,17 @@ namespace Logging
 {
 	internal sealed class NameRecord : RecordBase
 	{
-		private string priority;
+		private string text;
 
-		/// <summary>
-		/// Hides the base byte Priority; Label still comes from RecordBase.
-		/// </summary>
-		public new string Priority
+		public string Text
 		{
 			get
 			{
-				return priority;
+				return text;
 			}
 			set
 			{
-				priority = value;
+				text = value;
 			}
 		}
 	}

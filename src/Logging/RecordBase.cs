@@ -1,35 +1,32 @@
 namespace Logging
 {
-	/// <summary>
-	/// Derived records hide these with new, so RecordBase references see only these fields.
-	/// </summary>
 	internal class RecordBase
 	{
-		private byte priority;
+		private byte level;
 
-		private string label;
+		private string timestamp;
 
-		public byte Priority
+		public byte Level
 		{
 			get
 			{
-				return priority;
+				return level;
 			}
 			set
 			{
-				priority = value;
+				level = value;
 			}
 		}
 
-		public string Label
+		public string Timestamp
 		{
 			get
 			{
-				return label;
+				return timestamp;
 			}
 			set
 			{
-				label = value;
+				timestamp = value;
 			}
 		}
 	}

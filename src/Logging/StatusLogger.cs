@@ -427,9 +427,9 @@ namespace Logging
             }
 
             entry = new NameRecord();
-            ((RecordBase)entry).Priority = level;
-            ((RecordBase)entry).Label = timestamp;
-            entry.Priority = text;
+            entry.Level = level;
+            entry.Timestamp = timestamp;
+            entry.Text = text;
 
             SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
             pendingEntries.Add(entry);
@@ -506,9 +506,9 @@ namespace Logging
             text = string.Format("{0}:\t{1}", source, string.Concat(indent, message));
 
             entry = new NameRecord();
-            ((RecordBase)entry).Priority = level;
-            ((RecordBase)entry).Label = timestamp;
-            entry.Priority = text;
+            entry.Level = level;
+            entry.Timestamp = timestamp;
+            entry.Text = text;
 
             SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
             pendingEntries.Add(entry);
@@ -543,9 +543,9 @@ namespace Logging
                 if (charPart.Length == bytesPerLine)
                 {
                     entry = new NameRecord();
-                    ((RecordBase)entry).Priority = level;
-                    ((RecordBase)entry).Label = timestamp;
-                    entry.Priority = string.Concat(hexPart, separator, charPart);
+                    entry.Level = level;
+                    entry.Timestamp = timestamp;
+                    entry.Text = string.Concat(hexPart, separator, charPart);
 
                     SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
                     pendingEntries.Add(entry);
@@ -567,9 +567,9 @@ namespace Logging
                 }
 
                 entry = new NameRecord();
-                ((RecordBase)entry).Priority = level;
-                ((RecordBase)entry).Label = timestamp;
-                entry.Priority = hexPart + separator + charPart;
+                entry.Level = level;
+                entry.Timestamp = timestamp;
+                entry.Text = hexPart + separator + charPart;
 
                 SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref queueLock, 1, 0) == 0);
                 pendingEntries.Add(entry);
@@ -583,12 +583,12 @@ namespace Logging
             {
                 // Existing files are never overwritten here; a record whose path already exists is
                 // skipped.
-                if (File.Exists(record.Priority))
+                if (File.Exists(record.Path))
                 {
                     continue;
                 }
 
-                File.WriteAllBytes(record.Priority, record.Label);
+                File.WriteAllBytes(record.Path, record.Data);
             }
         }
 
@@ -634,13 +634,13 @@ namespace Logging
                     {
                         // An entry whose text names an existing file is written as an empty line
                         // instead of its text.
-                        if (File.Exists(entry.Priority))
+                        if (File.Exists(entry.Text))
                         {
                             writer.WriteLine(string.Empty);
                             continue;
                         }
 
-                        writer.WriteLine(string.Concat(((RecordBase)entry).Label, entry.Priority));
+                        writer.WriteLine(string.Concat(entry.Timestamp, entry.Text));
                     }
                 }
             }
