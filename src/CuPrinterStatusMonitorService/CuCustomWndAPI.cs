@@ -68,8 +68,8 @@ namespace CuPrinterStatusMonitorService
             {
                 if (hCuCustomWnd_API_UnLoadLibrary != IntPtr.Zero)
                 {
-                    ReleaseDelegate ex = (ReleaseDelegate)Marshal.GetDelegateForFunctionPointer(hCuCustomWnd_API_UnLoadLibrary, typeof(ReleaseDelegate));
-                    ex();
+                    ReleaseDelegate unload = (ReleaseDelegate)Marshal.GetDelegateForFunctionPointer(hCuCustomWnd_API_UnLoadLibrary, typeof(ReleaseDelegate));
+                    unload();
                 }
                 FreeLibrary(hDll);
                 // Clearing the handle lets a later Init load the library again, and makes
@@ -136,15 +136,8 @@ namespace CuPrinterStatusMonitorService
             hCuCustomWnd_API_UnLoadLibrary = GetProcAddress(hDll, "CuCustomWnd_API_UnLoadLibraryEx");
             // Turning a zero pointer into a delegate throws here, so this call requires the
             // verbosity export to be present.
-            InitDelegate verbosity = (InitDelegate)Marshal.GetDelegateForFunctionPointer(hSetLogVerbosity, typeof(InitDelegate));
-            byte bVerbosity = 0;
-            if (bLogVerbosity > 0)
-            {
-                bVerbosity = bLogVerbosity;
-            }
-            // A verbosity of 0 is passed when bLogVerbosity is 0. Any other value is passed
-            // through unchanged.
-            verbosity(bVerbosity, IntPtr.Zero);
+            InitDelegate setLogVerbosity = (InitDelegate)Marshal.GetDelegateForFunctionPointer(hSetLogVerbosity, typeof(InitDelegate));
+            setLogVerbosity(bLogVerbosity, IntPtr.Zero);
         }
 
         /// <summary>
@@ -158,24 +151,24 @@ namespace CuPrinterStatusMonitorService
             {
                 return GetStatus.Errors.ERR_LOAD_DLL;
             }
-            uint num = 0;
+            uint result = 0;
             int jobCount = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, jobCount.ToString());
             try
             {
                 StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "Calling CuCustomWnd_API_GetStatusEx " + pinfo.PrinterName);
-                GetStatusDelegate status = (GetStatusDelegate)Marshal.GetDelegateForFunctionPointer(hCuCustomWnd_API_GetStatusEx, typeof(GetStatusDelegate));
-                List<byte> list = new List<byte>();
+                GetStatusDelegate getStatusEx = (GetStatusDelegate)Marshal.GetDelegateForFunctionPointer(hCuCustomWnd_API_GetStatusEx, typeof(GetStatusDelegate));
+                List<byte> nameBuffer = new List<byte>();
                 // The native side expects a UTF-16 string that ends in a null. The two zero bytes
                 // make one two-byte null terminator. For example, "P1" becomes 4 bytes plus 2, so
                 // 6 in all.
-                byte[] collection = Encoding.Unicode.GetBytes(pinfo.PrinterName);
-                list.AddRange(collection);
-                list.Add(0);
-                list.Add(0);
+                byte[] nameBytes = Encoding.Unicode.GetBytes(pinfo.PrinterName);
+                nameBuffer.AddRange(nameBytes);
+                nameBuffer.Add(0);
+                nameBuffer.Add(0);
                 // The buffer is pinned so the garbage collector cannot move it while native code
                 // holds its address during the retries.
-                GCHandle handle = GCHandle.Alloc(list.ToArray(), GCHandleType.Pinned);
+                GCHandle handle = GCHandle.Alloc(nameBuffer.ToArray(), GCHandleType.Pinned);
                 IntPtr pName = handle.AddrOfPinnedObject();
                 // Makes at most 5 attempts with 500 ms between them, so a link that stays busy
                 // adds up to about 2.5 s of waiting.
@@ -183,13 +176,13 @@ namespace CuPrinterStatusMonitorService
                 {
                     try
                     {
-                        num = status(pName, ref dwStatus, IntPtr.Zero);
-                        if (num == 0)
+                        result = getStatusEx(pName, ref dwStatus, IntPtr.Zero);
+                        if (result == 0)
                         {
                             break;
                         }
-                        CuCustomWndAPIWrapError cError = (CuCustomWndAPIWrapError) num;
-                        StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format("Error n. {0} {1} ({2})", num, cError, cError.ToDescription()));
+                        CuCustomWndAPIWrapError cError = (CuCustomWndAPIWrapError) result;
+                        StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format("Error n. {0} {1} ({2})", result, cError, cError.ToDescription()));
                         // Only the three busy or closed-channel results are treated as passing
                         // conditions worth a retry. Every other error stops the loop at once.
                         if (cError != CuCustomWndAPIWrapError.RESULT_COMMUNICATIONBUSY
@@ -210,14 +203,14 @@ namespace CuPrinterStatusMonitorService
                         throw;
                     }
                 }
-                // When all 5 attempts come back busy, num keeps the last error code, so the result
+                // When all 5 attempts come back busy, result keeps the last error code, so the answer
                 // is ERR_COMMUNICATION.
                 handle.Free();
-                if (num == 0)
+                if (result == 0)
                 {
                     return GetStatus.Errors.ERR_NO;
                 }
-                StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format("CuCustomWnd_API_GetStatusEx returned ({0})", num));
+                StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format("CuCustomWnd_API_GetStatusEx returned ({0})", result));
                 return GetStatus.Errors.ERR_COMMUNICATION;
             }
             catch (Exception exception)

@@ -12,7 +12,7 @@ namespace CuPrinterStatusMonitorService {
 
 		private static string strModuleName;
 
-		private static string strModuleNameForProcessModuleEnumeration;
+		private static string strEthModuleName;
 
 		private static IntPtr hModule;
 
@@ -67,7 +67,7 @@ namespace CuPrinterStatusMonitorService {
 		{
 			ObfuscationAttribute.ConfigurationHelper.RegisterResourceResolver();
 			strModuleName = ObfuscationAttribute.FeatureSet.DecodeString(6, typeof(RegistryKeys), 1311898546);
-			strModuleNameForProcessModuleEnumeration = ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 4, '¾', 1760444492);
+			strEthModuleName = ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 4, '¾', 1760444492);
 			hModule = IntPtr.Zero;
 			jobStatusProc = IntPtr.Zero;
 			portStatusProc = IntPtr.Zero;
@@ -110,12 +110,12 @@ namespace CuPrinterStatusMonitorService {
 		/// </summary>
 		public static GetStatus.Errors GetStatusUSB (ref PrinterInfo pinfo, ref uint dwStatus, uint dwSettings, bool bInit)
 		{
-			uint num = 0u;
+			uint result = 0u;
 			uint outPortStatus = 0u;
 			int printerNumber = 0;
 			// This count is only logged here and does not steer the USB query.
-			int comPortNumber = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
-			StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.AssemblyHelper.DecodeString(0, 1783888380, 3), comPortNumber));
+			int jobCount = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
+			StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.AssemblyHelper.DecodeString(0, 1783888380, 3), jobCount));
 			try
 			{
 				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 6, '/', 1760445374), pinfo.PrinterName, ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 5, 'a', 1760445359)));
@@ -127,7 +127,7 @@ namespace CuPrinterStatusMonitorService {
 					}
 					hModule = IntPtr.Zero;
 				}
-				// The job-status entry point runs only right after a fresh load. Its result in num
+				// The job-status entry point runs only right after a fresh load. Its result
 				// is overwritten by the port-status call below, so it never decides the returned
 				// code.
 				if (hModule == IntPtr.Zero)
@@ -143,7 +143,7 @@ namespace CuPrinterStatusMonitorService {
 					portStatusProc = GetProcAddress(hModule, ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 6, '¾', 2035313834));
 					deviceStatusProc = GetProcAddress(hModule, ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 6, '¾', 2035313744));
 					UsbJobStatusDelegate jobStatus = (UsbJobStatusDelegate)Marshal.GetDelegateForFunctionPointer(jobStatusProc, typeof(UsbJobStatusDelegate));
-					num = jobStatus.Invoke(out outPortStatus);
+					result = jobStatus.Invoke(out outPortStatus);
 				}
 				// These delegates are built from procedure pointers cached by the load that last
 				// set hModule. A call with bInit false therefore reuses pointers from an earlier
@@ -152,7 +152,7 @@ namespace CuPrinterStatusMonitorService {
 				UsbDeviceStatusDelegate deviceStatus = (UsbDeviceStatusDelegate)Marshal.GetDelegateForFunctionPointer(deviceStatusProc, typeof(UsbDeviceStatusDelegate));
 				try
 				{
-					num = portStatus.Invoke(pinfo.PrinterName, out printerNumber);
+					result = portStatus.Invoke(pinfo.PrinterName, out printerNumber);
 				}
 				catch (Exception e)
 				{
@@ -163,27 +163,27 @@ namespace CuPrinterStatusMonitorService {
 				}
 				// printerNumber is only trusted when the port-status call returned 0; otherwise
 				// the device-status call is skipped.
-				if (num != 0u)
+				if (result != 0u)
 				{
 					if ((dwSettings & GenericConst.SETTINGS_COM_KEEP_OPEN_CESMLM) != 0u)
 					{
 						ReleasePointers();
 					}
-					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(8, 1783888345, 6), num));
+					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(8, 1783888345, 6), result));
 					return GetStatus.Errors.ERR_COMMUNICATION;
 				}
-				// dwStatus is written by the native call whatever num turns out to be, so callers
+				// dwStatus is written by the native call whatever result turns out to be, so callers
 				// can see a value even when ERR_COMMUNICATION is returned.
-				num = deviceStatus.Invoke(printerNumber, out dwStatus, out outPortStatus);
+				result = deviceStatus.Invoke(printerNumber, out dwStatus, out outPortStatus);
 				if ((dwSettings & GenericConst.SETTINGS_COM_KEEP_OPEN_CESMLM) != 0u)
 				{
 					ReleasePointers();
 				}
-				if (num == 0u)
+				if (result == 0u)
 				{
 					return GetStatus.Errors.ERR_NO;
 				}
-				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(21, 1783888292, 2), num, outPortStatus));
+				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(21, 1783888292, 2), result, outPortStatus));
 				return GetStatus.Errors.ERR_COMMUNICATION;
 			}
 			catch (Exception ex)
@@ -199,30 +199,30 @@ namespace CuPrinterStatusMonitorService {
 		/// </summary>
 		public static GetStatus.Errors GetStatusETH (ref PrinterInfo pinfo, ref uint dwStatus, uint dwSettings)
 		{
-			uint num = 0u;
+			uint result = 0u;
 			uint outPortStatus = 0u;
 			IntPtr printerHandle = IntPtr.Zero;
-			int comPortNumber = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
-			StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.AssemblyHelper.DecodeString(23, 1783888380, 3), comPortNumber));
+			int jobCount = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
+			StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.AssemblyHelper.DecodeString(23, 1783888380, 3), jobCount));
 			try
 			{
 				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 7, 'T', 1760445375), pinfo.PrinterName, ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 1, '\u0090', 1760445355)));
-				IntPtr hEthModule = LoadLibrary(strModuleNameForProcessModuleEnumeration);
+				IntPtr hEthModule = LoadLibrary(strEthModuleName);
 				if (hEthModule == IntPtr.Zero)
 				{
-					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Concat(ObfuscationAttribute.FeatureSet.DecodeString(3, typeof(CuCustomWndAPI.LogTarget), 1311897822), strModuleNameForProcessModuleEnumeration));
+					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Concat(ObfuscationAttribute.FeatureSet.DecodeString(3, typeof(CuCustomWndAPI.LogTarget), 1311897822), strEthModuleName));
 					return GetStatus.Errors.ERR_LOAD_DLL;
 				}
-				IntPtr procAddress = GetProcAddress(hEthModule, ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 3, 'ø', 2035313780));
-				IntPtr procAddress2 = GetProcAddress(hEthModule, ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 8, '\u0095', 1760445415));
-				IntPtr procAddress3 = GetProcAddress(hEthModule, ObfuscationAttribute.AssemblyHelper.DecodeString(0, 1783888192, 2));
-				EthPrinterOpenDelegate printerOpen = (EthPrinterOpenDelegate)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(EthPrinterOpenDelegate));
-				EthStatusDelegate printerStatus = (EthStatusDelegate)Marshal.GetDelegateForFunctionPointer(procAddress2, typeof(EthStatusDelegate));
-				EthCloseDelegate printerClose = (EthCloseDelegate)Marshal.GetDelegateForFunctionPointer(procAddress3, typeof(EthCloseDelegate));
+				IntPtr openProc = GetProcAddress(hEthModule, ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 3, 'ø', 2035313780));
+				IntPtr statusProc = GetProcAddress(hEthModule, ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 8, '\u0095', 1760445415));
+				IntPtr closeProc = GetProcAddress(hEthModule, ObfuscationAttribute.AssemblyHelper.DecodeString(0, 1783888192, 2));
+				EthPrinterOpenDelegate printerOpen = (EthPrinterOpenDelegate)Marshal.GetDelegateForFunctionPointer(openProc, typeof(EthPrinterOpenDelegate));
+				EthStatusDelegate printerStatus = (EthStatusDelegate)Marshal.GetDelegateForFunctionPointer(statusProc, typeof(EthStatusDelegate));
+				EthCloseDelegate printerClose = (EthCloseDelegate)Marshal.GetDelegateForFunctionPointer(closeProc, typeof(EthCloseDelegate));
 				// The printer name is passed as the target, and the two 1000 values are handed to
 				// the native open call unchanged.
-				num = printerOpen.Invoke(out printerHandle, pinfo.PrinterName, null, 1000u, 1000u, out outPortStatus);
-				if (num != 0u)
+				result = printerOpen.Invoke(out printerHandle, pinfo.PrinterName, null, 1000u, 1000u, out outPortStatus);
+				if (result != 0u)
 				{
 					FreeLibrary(hEthModule);
 					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 1, '¸', 2035313766), pinfo.PrinterName, outPortStatus));
@@ -230,8 +230,8 @@ namespace CuPrinterStatusMonitorService {
 				}
 				// Status is read only after a successful open, and the opened handle is closed
 				// whether status succeeded or not. Each early return frees the module it loaded.
-				num = printerStatus.Invoke(printerHandle, out dwStatus, out outPortStatus);
-				if (num != 0u)
+				result = printerStatus.Invoke(printerHandle, out dwStatus, out outPortStatus);
+				if (result != 0u)
 				{
 					printerClose.Invoke(printerHandle, out uint closePortStatus);
 					FreeLibrary(hEthModule);
@@ -240,9 +240,9 @@ namespace CuPrinterStatusMonitorService {
 				}
 				// A failing close still yields ERR_COMMUNICATION, even though dwStatus already
 				// holds a valid reading.
-				num = printerClose.Invoke(printerHandle, out outPortStatus);
+				result = printerClose.Invoke(printerHandle, out outPortStatus);
 				FreeLibrary(hEthModule);
-				if (num == 0u)
+				if (result == 0u)
 				{
 					return GetStatus.Errors.ERR_NO;
 				}
@@ -263,57 +263,57 @@ namespace CuPrinterStatusMonitorService {
 		/// </summary>
 		public static GetStatus.Errors GetStatusCOM (ref PrinterInfo pinfo, ref uint dwStatus, uint dwSettings)
 		{
-			uint num = 0u;
+			uint result = 0u;
 			uint outPortStatus = 0u;
 			int portNumber = int.Parse(Regex.Match(pinfo.PortData, ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 8, '¾', 2035313696)).Value);
-			int portNumber2 = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
-			StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.AssemblyHelper.DecodeString(6, 1783888377, 6), portNumber2));
+			int jobCount = PrinterDiscovery.GetPrinterJobCount(pinfo.PrinterName);
+			StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.AssemblyHelper.DecodeString(6, 1783888377, 6), jobCount));
 			try
 			{
 				// When the printer has queued jobs and is not ready, the in-job query is used
 				// instead of the normal status query.
-				if (portNumber2 != 0 && !PrinterDiscovery.IsDeviceReady(pinfo.PrinterName))
+				if (jobCount != 0 && !PrinterDiscovery.IsDeviceReady(pinfo.PrinterName))
 				{
 					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeRun, ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 5, 'z', 1760444498));
-					num = CePrnStsComInPrnJobAut(portNumber, out dwStatus);
-					if (num == 0u)
+					result = CePrnStsComInPrnJobAut(portNumber, out dwStatus);
+					if (result == 0u)
 					{
 						return GetStatus.Errors.ERR_NO;
 					}
 					// A native result of 50 is reported as an outdated driver rather than a
 					// communication failure. The same mapping is repeated in the retry branch.
-					if (num == 50u)
+					if (result == 50u)
 					{
-						StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(16, 1783888181, 1), num));
+						StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(16, 1783888181, 1), result));
 						return GetStatus.Errors.ERR_UPDATE_DRIVER;
 					}
-					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 2, 'Â', 1760444424), num));
+					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 2, 'Â', 1760444424), result));
 					return GetStatus.Errors.ERR_COMMUNICATION;
 				}
 				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, string.Concat(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 4, 'e', 1760445372), pinfo.PrinterName, ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 3, 'G', 1760445353)));
-				num = CePrnGetStsCom(portNumber, out dwStatus, out outPortStatus);
-				if (num == 0u)
+				result = CePrnGetStsCom(portNumber, out dwStatus, out outPortStatus);
+				if (result == 0u)
 				{
 					return GetStatus.Errors.ERR_NO;
 				}
 				// Result 9 from the normal query triggers one retry through the in-job query.
 				// Every other nonzero result is a communication error.
-				if (num == 9u)
+				if (result == 9u)
 				{
-					num = CePrnStsComInPrnJobAut(portNumber, out dwStatus);
-					if (num == 0u)
+					result = CePrnStsComInPrnJobAut(portNumber, out dwStatus);
+					if (result == 0u)
 					{
 						return GetStatus.Errors.ERR_NO;
 					}
-					if (num == 50u)
+					if (result == 50u)
 					{
-						StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(23, 1783888181, 1), num));
+						StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(23, 1783888181, 1), result));
 						return GetStatus.Errors.ERR_UPDATE_DRIVER;
 					}
-					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 5, 'ý', 1760444431), num));
+					StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.ConfigurationHelper.DecodeString(null, 5, 'ý', 1760444431), result));
 					return GetStatus.Errors.ERR_COMMUNICATION;
 				}
-				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(28, 1783888289, 7), num, outPortStatus));
+				StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModeStart, string.Format(ObfuscationAttribute.AssemblyHelper.DecodeString(28, 1783888289, 7), result, outPortStatus));
 				return GetStatus.Errors.ERR_COMMUNICATION;
 			}
 			catch (Exception ex)
