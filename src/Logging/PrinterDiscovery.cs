@@ -36,27 +36,26 @@ namespace Logging
         {
             SelectQuery query = null;
             ManagementObjectCollection queryCollection = null;
-            ManagementObject mObject = null;
             string sPName, sPPort, spDriverName;
             PrinterInfo pInfo;
 
-            bool _NoResultFine = false;
+            bool printerFound = false;
             List<PrinterInfo> tempPrinterList = new List<PrinterInfo>();
             List<string> listCompanyDrivers = new List<string>();
 
-            ManagementScope scope2 = null;
-            ConnectionOptions options2;
+            ManagementScope scope = null;
+            ConnectionOptions options;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "SELECT * FROM Win32_Printer";
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope2, query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
             queryCollection = searcher.Get();
 
@@ -66,29 +65,27 @@ namespace Logging
             {
                 foreach (ManagementObject mo in queryCollection)
                 {
-                    mObject = mo;
                     nCounter++;
 
-                    if (!Convert.ToBoolean(mObject.GetPropertyValue("")))
+                    if (!Convert.ToBoolean(mo.GetPropertyValue("")))
                         continue;
 
-                    if (!IsDriverListed((string)mObject.GetPropertyValue("DriverName"), Custom.CuPrinterStatusMonitorService.GenericConst.COMPANY_DRIVERS))
+                    if (!IsDriverListed((string)mo.GetPropertyValue("DriverName"), Custom.CuPrinterStatusMonitorService.GenericConst.COMPANY_DRIVERS))
                         continue;
 
                     StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "");
                     StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause,
-                                    nCounter + "" + (string)mObject.GetPropertyValue(""));
+                                    nCounter + "" + (string)mo.GetPropertyValue(""));
                     StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause,
-                                    nCounter + "" + (string)mObject.GetPropertyValue(""));
+                                    nCounter + "" + (string)mo.GetPropertyValue(""));
                     StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause,
-                                    nCounter + "" + (string)mObject.GetPropertyValue(""));
+                                    nCounter + "" + (string)mo.GetPropertyValue(""));
                     StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause,
-                                    nCounter + "" + (bool)mObject.GetPropertyValue(""));
+                                    nCounter + "" + (bool)mo.GetPropertyValue(""));
 
-                    sPName = (string)mObject.GetPropertyValue("Name");
-                    spDriverName = (string)mObject.GetPropertyValue("DriverName");
-                    sPPort = (string)mObject.GetPropertyValue("PortName");
-                    sPPort = (string)mObject.GetPropertyValue("PortName");
+                    sPName = (string)mo.GetPropertyValue("Name");
+                    spDriverName = (string)mo.GetPropertyValue("DriverName");
+                    sPPort = (string)mo.GetPropertyValue("PortName");
 
                     StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause,
                                     "**** New Printer Founded **** " + sPName +
@@ -105,7 +102,7 @@ namespace Logging
                         // USB
                         pInfo.PortType = PrinterInfo.PTYPE.USB;
                         tempPrinterList.Add(pInfo);
-                        _NoResultFine = true;
+                        printerFound = true;
                         continue;
                     }
 
@@ -114,14 +111,14 @@ namespace Logging
                         // SERIAL
                         pInfo.PortType = PrinterInfo.PTYPE.COM;
                         tempPrinterList.Add(pInfo);
-                        _NoResultFine = true;
+                        printerFound = true;
                         continue;
                     }
                 }
             }
 
             GC.Collect();
-            if (!_NoResultFine)
+            if (!printerFound)
             {
                 StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "GetPrinterList(): No Printer Founded, Aseer Check, Get Printer List ");
             }
@@ -171,19 +168,19 @@ namespace Logging
             SelectQuery query = null;
             ManagementObjectCollection queryCollection;
 
-            ManagementScope scope2 = null;
-            ConnectionOptions options2;
+            ManagementScope scope = null;
+            ConnectionOptions options;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "";
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope2, query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             queryCollection = searcher.Get();
 
             foreach (ManagementObject mo in queryCollection)
@@ -446,19 +443,19 @@ namespace Logging
             SelectQuery query = null;
             ManagementObjectCollection queryCollection = null;
 
-            ManagementScope scope2 = null;
-            ConnectionOptions options2;
+            ManagementScope scope = null;
+            ConnectionOptions options;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "" + EscapeWql(pPrinterName) + "";
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope2, query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             queryCollection = searcher.Get();
 
             if (queryCollection.Count == 0)
@@ -472,26 +469,26 @@ namespace Logging
             return true;
         }
 
-        public static string FindPortName(string pPrinterName)
+        public static string FindServicePath(string pPrinterName)
         {
             SelectQuery query = null;
             ManagementObjectCollection queryCollection;
             string sServName = null;
-            string instVersion = null;
+            string servicePath = null;
 
-            ManagementScope scope2 = null;
-            ConnectionOptions options2;
+            ManagementScope scope = null;
+            ConnectionOptions options;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "SELECT * FROM Win32_Service";
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope2, query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             queryCollection = searcher.Get();
 
             lock (queryCollection.SyncRoot)
@@ -501,7 +498,7 @@ namespace Logging
                     sServName = (string)mo.GetPropertyValue("Name");
                     if (sServName.IndexOf(pPrinterName + "") == 0)
                     {
-                        instVersion = (string)mo["PathName"];
+                        servicePath = (string)mo["PathName"];
                         GC.Collect();
                         break;
                     }
@@ -509,7 +506,7 @@ namespace Logging
             }
 
             GC.Collect();
-            return instVersion;
+            return servicePath;
         }
 
         public static string FindDriverName(string pPrinterName, ref string pDriverName)
@@ -518,19 +515,19 @@ namespace Logging
             ManagementObjectCollection queryCollection;
             string sPPort = null;
 
-            ManagementScope scope2 = null;
-            ConnectionOptions options2;
+            ManagementScope scope = null;
+            ConnectionOptions options;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "" + EscapeWql(pPrinterName) + "";
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope2, query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             queryCollection = searcher.Get();
 
             foreach (ManagementObject mo in queryCollection)
@@ -547,22 +544,22 @@ namespace Logging
 
         public static void RemovePrinterJobs(string pPrinterName, bool bFirstMethod)
         {
-            ManagementScope scope2 = null;
-            ConnectionOptions options2 = null;
+            ManagementScope scope = null;
+            ConnectionOptions options = null;
             SelectQuery query = null;
             ManagementObjectSearcher searcher = null;
             ManagementObjectCollection queryCollection = null;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "" + EscapeWql(pPrinterName) + "";
 
-            searcher = new ManagementObjectSearcher(scope2, query);
+            searcher = new ManagementObjectSearcher(scope, query);
             queryCollection = searcher.Get();
 
             foreach (ManagementObject mo in queryCollection)
@@ -582,19 +579,19 @@ namespace Logging
             ManagementObjectCollection queryCollection = null;
             ushort nDeviceStatus = 0;
 
-            ManagementScope scope2 = null;
-            ConnectionOptions options2;
+            ManagementScope scope = null;
+            ConnectionOptions options;
 
-            options2 = new ConnectionOptions();
-            options2.Impersonation = ImpersonationLevel.Impersonate;
-            scope2 = new ManagementScope(ManagementPath.DefaultPath, options2);
-            scope2.Options.EnablePrivileges = true;
-            scope2.Connect();
+            options = new ConnectionOptions();
+            options.Impersonation = ImpersonationLevel.Impersonate;
+            scope = new ManagementScope(ManagementPath.DefaultPath, options);
+            scope.Options.EnablePrivileges = true;
+            scope.Connect();
 
             query = new SelectQuery();
             query.QueryString = "" + EscapeWql(pPrinterName) + "";
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope2, query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
             queryCollection = searcher.Get();
 
             foreach (ManagementObject mo in queryCollection)
@@ -696,7 +693,7 @@ namespace Logging
 
         public static PrinterInfo.LMTYPE GetDriverType(string pDriverName)
         {
-            string driverPath = FindPortName(pDriverName);
+            string driverPath = FindServicePath(pDriverName);
             if (string.IsNullOrEmpty(driverPath))
                 return PrinterInfo.LMTYPE.OLD;
 
