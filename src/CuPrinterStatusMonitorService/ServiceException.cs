@@ -20,12 +20,12 @@ namespace CuPrinterStatusMonitorService
             ERR_GENERIC = 0xFF
         }
 
-        private ServiceError eq;
+        private ServiceError m_errorCode;
 
         /// <summary>
         /// Stays ERR_NO (0) unless a constructor taking a ServiceError set it.
         /// </summary>
-        public ServiceError CErrorCode{ get { return eq; }}
+        public ServiceError CErrorCode{ get { return m_errorCode; }}
 
         private string m_strData = null;
         public string ErrorDescription { get { return m_strData; } }
@@ -64,8 +64,7 @@ namespace CuPrinterStatusMonitorService
 
         public ServiceException(string message, Exception inner, ServiceException.ServiceError ceError) : base(message, inner)
         {
-            this.m_strData = "ise";
-            eq = ceError;
+            m_errorCode = ceError;
 
             // ErrorDescription ends up holding the message passed in.
             this.m_strData = message;
@@ -74,11 +73,10 @@ namespace CuPrinterStatusMonitorService
 
         public ServiceException(ServiceError ceError)
         {
-            m_strData = "ste";
             // The description is the enum name, so the log reads, for example,
             // "ERR_OPEN_PRINTER:ERR_OPEN_PRINTER".
             m_strData = ceError.ToString();
-            eq = ceError;
+            m_errorCode = ceError;
 
             GenericFunctions.SendLogs(string.Format("{0}:{1}", ceError, m_strData), GenericFunctions.WEvent.Error,this);
 
@@ -87,9 +85,8 @@ namespace CuPrinterStatusMonitorService
 
         public ServiceException(ServiceError ceError, string strErr)
         {
-            m_strData = "ere";
             m_strData = strErr;
-            eq = ceError;
+            m_errorCode = ceError;
 
             GenericFunctions.SendLogs(m_strData + " : " + ceError, GenericFunctions.WEvent.Error, this);
 
