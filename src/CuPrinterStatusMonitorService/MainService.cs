@@ -400,10 +400,10 @@ namespace CuPrinterStatusMonitorService
                 server.EndWaitForConnection(result);
 
                 // Construct and define comand messages
-                MessageData datae_raw = MessageData.DataReceiveFromPipe(server);
-                if (datae_raw != null)
+                MessageData request = MessageData.DataReceiveFromPipe(server);
+                if (request != null)
                 {
-                    MessageData answer = CheckMessageDataComand(datae_raw);
+                    MessageData answer = CheckMessageDataComand(request);
                     // The answer is packed into the byte layout sent back over the pipe.
                     byte[] buffer = ProjectInstaller.PackMessage(answer, 732, 717);
                     // Etablish communication and send result to Smart Monitor
@@ -494,12 +494,12 @@ namespace CuPrinterStatusMonitorService
 
             if ((this.Settings & GenericConst.SETTINGS_INC_PRN_USB) != 0)
             {
-                this.PortsSupported |= 1;
+                this.PortsSupported |= (int)PrinterInfo.PTYPE.USB;
             }
 
             if ((this.Settings & GenericConst.SETTINGS_INC_PRN_ETH) != 0)
             {
-                this.PortsSupported |= 4;
+                this.PortsSupported |= (int)PrinterInfo.PTYPE.ETH;
             }
 
             if ((this.Settings & GenericConst.SETTINGS_INC_PRN_COM) != 0)
@@ -507,7 +507,7 @@ namespace CuPrinterStatusMonitorService
                 // COM Port need an other to enable
                 if ((this.Settings & GenericConst.SETTINGS_ENABLE_PRN_COM) != 0)
                 {
-                    this.PortsSupported |= 2;
+                    this.PortsSupported |= (int)PrinterInfo.PTYPE.COM;
                 }
             }
         }

@@ -132,7 +132,7 @@ namespace CuPrinterStatusMonitorService
             Win32.OSVersionInfo osVer = new Win32.OSVersionInfo();
             // The size field must be set before the call, so the structure's size is taken from
             // its marshalled layout.
-            osVer.dwOSVersionInfoSize = (int)Marshal.SizeOf(osVer);
+            osVer.dwOSVersionInfoSize = Marshal.SizeOf(osVer);
             Win32.GetVersionEx(osVer);
 
             //Log major and minor version
@@ -269,7 +269,7 @@ namespace CuPrinterStatusMonitorService
             }
 
             //Set the OS Description
-            OSManager._osType.OperatingSystemDescription = ((OS)OSManager._osType.OperatingSystem).ToDescription();
+            OSManager._osType.OperatingSystemDescription = OSManager._osType.OperatingSystem.ToDescription();
 
             //Return OS Type
             return OSManager._osType;

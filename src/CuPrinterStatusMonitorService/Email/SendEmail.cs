@@ -156,7 +156,7 @@ namespace CuPrinterStatusMonitorService.Email
 
         }
 
-        static bool ValidateServerCertificate(object otherStuff, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslErr)
+        static bool ValidateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslErr)
         {
             // Any policy error, such as a name mismatch, a chain error or no certificate, rejects
             // the connection.
