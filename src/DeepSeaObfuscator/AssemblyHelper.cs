@@ -58,7 +58,7 @@ namespace DeepSeaObfuscator
             {
                 // This returns null when the key is missing and defaultValue when only the value
                 // is missing. keyName must begin with a valid root such as HKEY_LOCAL_MACHINE.
-                return Registry.GetValue((string)(object)keyName, (string)(object)valueName, (object)defaultValue);
+                return Registry.GetValue((string)(object)keyName, (string)(object)valueName, defaultValue);
             }
 
             [System.Security.SecuritySafeCritical]

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Mime;
 using System.Runtime.InteropServices;
-using System.Runtime.Serialization;
 using System.Security;
 using System.ServiceProcess;
 using System.Threading;
@@ -43,7 +42,7 @@ namespace DeepSeaObfuscator
             [SecuritySafeCritical]
             internal static string ReadMailField<TParams>(TParams parameters, short selectorA, short selectorB) where TParams : SMTPParams
             {
-                IComparable value;
+                string value;
                 switch ((selectorB ^ selectorA) - 95)
                 {
                     case 0:
@@ -59,9 +58,8 @@ namespace DeepSeaObfuscator
                         value = null;
                         break;
                 }
-                // Every field is read as a string, so this cast only passes a string or null on.
-                // An unmatched selector returns null rather than throwing.
-                return (string)(object)value;
+                // An unmatched selector returns null.
+                return value;
             }
 
             [SecuritySafeCritical]
@@ -199,7 +197,7 @@ namespace DeepSeaObfuscator
             [SecuritySafeCritical]
             internal static MessageData CreateAnswerMessage(short selectorA, char selectorB)
             {
-                object answer;
+                MessageData answer;
                 switch ((selectorA ^ selectorB) - 115)
                 {
                     case 0:
@@ -212,14 +210,13 @@ namespace DeepSeaObfuscator
                         answer = null;
                         break;
                 }
-                // If the result is not a MessageData, "as" yields null here instead of throwing.
-                return answer as MessageData;
+                return answer;
             }
 
             [SecuritySafeCritical]
             internal static MessageData CreateSettingsAnswer(short selectorA, int selectorB)
             {
-                ISerializable answer;
+                MessageData answer;
                 switch ((selectorA ^ selectorB) - 3)
                 {
                     case 0:
@@ -232,10 +229,7 @@ namespace DeepSeaObfuscator
                         answer = null;
                         break;
                 }
-                // Unlike the "as" conversion in CreateAnswerMessage, this hard cast throws
-                // InvalidCastException for a non-MessageData result. A null result still passes
-                // through.
-                return (MessageData)(object)answer;
+                return answer;
             }
 
             [SecuritySafeCritical]
@@ -244,7 +238,7 @@ namespace DeepSeaObfuscator
                 // An allocated handle keeps value alive until the caller frees it.
                 if ((selectorA ^ selectorB) - 5 == 0)
                 {
-                    return GCHandle.Alloc((object)value, handleType);
+                    return GCHandle.Alloc(value, handleType);
                 }
                 // The fallback handle has IsAllocated false, and it must not be freed or
                 // dereferenced.

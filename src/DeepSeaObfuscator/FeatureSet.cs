@@ -2,7 +2,6 @@ using System;
 using System.Management;
 using System.Net.Mail;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Security;
 using System.Security.Cryptography;
 using CuPrinterStatusMonitorServiceCDll;
@@ -25,7 +24,7 @@ namespace DeepSeaObfuscator
                     return null;
                 // The property name is cast to string, so a TName other than string throws
                 // InvalidCastException.
-                return ((ManagementBaseObject)source)[(string)(object)propertyName];
+                return source[(string)(object)propertyName];
             }
 
             [SecuritySafeCritical]
@@ -125,13 +124,13 @@ namespace DeepSeaObfuscator
             {
                 if ((key ^ check) - 21 != 0)
                     return null;
-                return ((MessageData)message).ObjectData;
+                return message.ObjectData;
             }
 
             [SecuritySafeCritical]
             internal static MessageData BuildAnswerMessage(int selector, char key)
             {
-                ISerializable answer;
+                MessageData answer;
                 switch ((selector ^ key) - 36)
                 {
                     case 0:
@@ -144,15 +143,14 @@ namespace DeepSeaObfuscator
                         answer = null;
                         break;
                 }
-                // The "as" cast turns an answer that isn't a MessageData into null instead of
-                // throwing. Unmatched selectors also give null.
-                return (object)answer as MessageData;
+                // Unmatched selectors give null.
+                return answer;
             }
 
             [SecuritySafeCritical]
             internal static MessageData BuildNotificationsMessage(uint notifications, int check, int key)
             {
-                ISerializable answer;
+                MessageData answer;
                 switch ((key ^ check) - 49)
                 {
                     case 0:
@@ -165,44 +163,43 @@ namespace DeepSeaObfuscator
                         answer = null;
                         break;
                 }
-                // This is a hard cast. An answer object that isn't a MessageData throws
-                // InvalidCastException here. A null answer passes through as null.
-                return (MessageData)(object)answer;
+                // Unmatched selectors give null.
+                return answer;
             }
 
             [SecuritySafeCritical]
             internal static Type GetReflectedType<TMember>(TMember member, short check, char key)
                 where TMember : MemberInfo
             {
-                MemberInfo result;
+                Type result;
                 // On a mismatch a fixed delegate type is returned instead of null. Callers get a
                 // usable Type either way.
                 if ((key ^ check) - 73 != 0)
                     result = typeof(CuPrinterStatusMonitorService.ServiceTypes.EthPrinterOpenDelegate);
                 else
                     result = member.ReflectedType;
-                return (Type)(object)result;
+                return result;
             }
 
             [SecuritySafeCritical]
             internal static Type GetExceptionType<TException>(TException exception, short check, short key)
                 where TException : Exception
             {
-                object result;
+                Type result;
                 // On a mismatch a fixed delegate type is returned instead of the exception's own
                 // type.
                 if ((check ^ key) - 72 != 0)
                     result = typeof(CuPrinterStatusMonitorService.ServiceTypes.EthStatusDelegate);
                 else
-                    result = ((Exception)exception).GetType();
-                return result as Type;
+                    result = exception.GetType();
+                return result;
             }
 
             [SecuritySafeCritical]
             internal static string GetSmtpParameter<TParams>(TParams parameters, short check, short key)
                 where TParams : SMTPParams
             {
-                IComparable<string> result;
+                string result;
                 // The XOR minus 67 selects the field: 0 gives Subject, 1 gives ServerName, 2 gives
                 // CredentialUsername, and anything else gives null.
                 switch ((check ^ key) - 67)
@@ -220,7 +217,7 @@ namespace DeepSeaObfuscator
                         result = null;
                         break;
                 }
-                return (string)(object)result;
+                return result;
             }
 
             [SecuritySafeCritical]

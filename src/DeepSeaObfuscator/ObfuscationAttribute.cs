@@ -85,9 +85,7 @@ namespace DeepSeaObfuscator
     internal static string[] GetMailAttachmentNames<T>(T parameters, short check1, int check2)
       where T : SMTPParams
     {
-      object attachments = parameters.Attachments;
-      // The "as" cast yields null when Attachments is not a string array, instead of throwing.
-      return attachments as string[];
+      return parameters.Attachments;
     }
 
     [SecuritySafeCritical]
@@ -109,15 +107,13 @@ namespace DeepSeaObfuscator
     [SecuritySafeCritical]
     internal static CuPrinterStatusMonitorServiceCDll.MessageData CreatePrintersMessage(object[] printersData, char check1, short check2)
     {
-      object message = CuPrinterStatusMonitorServiceCDll.Pipes.CreateAnswer_PrintersData(printersData);
-      // The "as" cast yields null if the built answer is not MessageData.
-      return message as CuPrinterStatusMonitorServiceCDll.MessageData;
+      return CuPrinterStatusMonitorServiceCDll.Pipes.CreateAnswer_PrintersData(printersData);
     }
 
     [SecuritySafeCritical]
     internal static CuPrinterStatusMonitorServiceCDll.MessageData CreateStatusMessage(uint value, short selector1, short selector2)
     {
-      object message;
+      CuPrinterStatusMonitorServiceCDll.MessageData message;
       // The two selectors pick the reply kind by their XOR less 58: 0 builds a status bit mask
       // answer, 1 a notification time answer. Example: selectors 50 and 8 give 58, so case 0.
       switch ((selector1 ^ selector2) - 58)
@@ -132,9 +128,8 @@ namespace DeepSeaObfuscator
           message = null;
           break;
       }
-      // Any other selector pair leaves message null, so the cast returns null rather than
-      // throwing; callers must handle a null reply.
-      return (CuPrinterStatusMonitorServiceCDll.MessageData)message;
+      // Any other selector pair leaves message null; callers must handle a null reply.
+      return message;
     }
 
     [SecuritySafeCritical]
