@@ -373,7 +373,7 @@ namespace CuPrinterStatusMonitorService
         /// </summary>
         public bool RegistryKeysReadOfflineNotification()
         {
-            bool _OfflineNotification = (bool)GenericConst.PROP_NOTIFICATION_OFFLINE;
+            bool _OfflineNotification = GenericConst.PROP_NOTIFICATION_OFFLINE;
 
             if (!KeyExists(RegistryHive.LocalMachine, (SUBKEYPATH_FOR_CUPRINTER_MON_SERVICE)))
             {

@@ -19,9 +19,8 @@ namespace DeepSeaObfuscator
             [System.Security.SecuritySafeCritical]
             internal static string ConcatToString<T0, T1, T2>(T2 first, T1 second, T0 third, short dummy1, char dummy2)
             {
-                // The object casts select the three-object Concat overload, so a null argument
-                // becomes empty text. The result is in first, second, third order.
-                return string.Concat((object)first, (object)second, (object)third);
+                // A null argument becomes empty text. The result is in first, second, third order.
+                return string.Concat(first, second, third);
             }
 
             [System.Security.SecuritySafeCritical]
@@ -34,17 +33,15 @@ namespace DeepSeaObfuscator
             [System.Security.SecuritySafeCritical]
             internal static bool AreAssembliesDifferent<T0, T1>(T0 first, T1 second, int dummy1, char dummy2) where T0 : Assembly where T1 : Assembly
             {
-                // The casts make the comparison use Assembly's overloaded != operator rather than
-                // plain reference comparison on the generic types.
-                return (Assembly)first != (Assembly)second;
+                // The comparison uses Assembly's overloaded != operator.
+                return first != second;
             }
 
             [System.Security.SecuritySafeCritical]
             internal static string ToStringSafe<T0>(T0 value, int dummy1, char dummy2)
             {
-                // A null reference-type value throws NullReferenceException, and value types are
-                // boxed first.
-                return ((object)value).ToString();
+                // A null reference-type value throws NullReferenceException.
+                return value.ToString();
             }
 
             [System.Security.SecuritySafeCritical]

@@ -34,7 +34,7 @@ namespace DeepSeaObfuscator
                     return false;
                 // A null value converts to false; a string value must parse as a Boolean or it
                 // throws FormatException.
-                return System.Convert.ToBoolean((object)value);
+                return System.Convert.ToBoolean(value);
             }
 
             [SecuritySafeCritical]
@@ -53,7 +53,7 @@ namespace DeepSeaObfuscator
             {
                 if ((check ^ key) - 56 != 0)
                     return false;
-                return (Type)left == (Type)right;
+                return left == right;
             }
 
             [SecuritySafeCritical]

@@ -452,10 +452,8 @@ namespace Logging
 
 		private static void WriteDataRecords(DataRecord[] records)
 		{
-			DataRecord[] array = records;
-			for (int i = 0; i < array.Length; i++)
+			foreach (DataRecord record in records)
 			{
-				DataRecord record = array[i];
 				// A data record is written only when its path is free. An existing file is never
 				// overwritten.
 				if (!File.Exists(record.Path))
@@ -494,10 +492,8 @@ namespace Logging
 				}
 				using (StreamWriter writer = File.AppendText(LogFileName))
 				{
-					NameRecord[] array = records;
-					for (int i = 0; i < array.Length; i++)
+					foreach (NameRecord record in records)
 					{
-						NameRecord record = array[i];
 						if (File.Exists(record.Text))
 						{
 							writer.WriteLine(DeepSeaObfuscator.ObfuscationAttribute.ConfigurationHelper.DecodeString2(null, 4, 'f', 2035314136));
