@@ -37,7 +37,7 @@ namespace CuPrinterStatusMonitorService.Email
         public SMTPParams.SMTPParamsError SendEmailMessage(string strSubjectExtra, string strMailBodyExtra)
         {
 
-            string strGetError = "";
+            string strWarning = "";
 
             SMTPParams.SMTPParamsError paramsError = ep.Validate();
             // Nothing is built or sent when validation fails; the caller gets the validation code
@@ -91,12 +91,12 @@ namespace CuPrinterStatusMonitorService.Email
             }
 
             if (missingAttachments != 0)
-                strGetError = "\nWarning: " + missingAttachments + " attachment(s) not found.";
+                strWarning = "\nWarning: " + missingAttachments + " attachment(s) not found.";
 
             // The extra text is prefixed, so the configured subject always ends the line.
             mail.Subject = strSubjectExtra + ep.MailSubject;
             StatusLogger.WriteEntry(StatusLogger.GetCallerName(), StatusLogger.ModePause, "Mail subject " + mail.Subject);
-            mail.Body = ep.MailBodyBegin + "\n" + strMailBodyExtra + strGetError;
+            mail.Body = ep.MailBodyBegin + "\n" + strMailBodyExtra + strWarning;
 
             var smtp = new SmtpClient(ep.ServerName, ep.ServerPort);
 
