@@ -19,12 +19,12 @@ namespace CuPrinterStatusMonitorService.Tests
         }
 
         /// <summary>One request as a pipe client sends it; a client that leaves at once reads no answer.</summary>
-        private static MessageData AskThroughThePipe(MessageData.MsgType kind, bool waitForTheAnswer = true)
+        private static MessageData AskThroughThePipe(MessageData.MsgType kind, object value = null, bool waitForTheAnswer = true)
         {
             using (NamedPipeClientStream client = new NamedPipeClientStream(".", Pipes.PIPE_NAME, PipeDirection.InOut))
             {
                 client.Connect(5000);
-                byte[] request = ProjectInstaller.PackMessage(new MessageData(kind, null), 0, 0);
+                byte[] request = ProjectInstaller.PackMessage(new MessageData(kind, value), 0, 0);
                 client.Write(request, 0, request.Length);
                 return waitForTheAnswer ? MessageData.DataReceiveFromPipe(client) : null;
             }
@@ -64,15 +64,19 @@ namespace CuPrinterStatusMonitorService.Tests
         }
 
         [Fact]
-        public void AClientThatLeavesBeforeItsAnswerLeavesThePipeToTheNext()
+        public void ARequestThatFailsLeavesThePipeToTheNext()
         {
             service.Start("-looptime", "300000", "-logverbosity", "6");
             try
             {
-                AskThroughThePipe(MessageData.MsgType.PrintersData, waitForTheAnswer: false);
+                // A value that is no number fails the request before its answer.
+                AskThroughThePipe(MessageData.MsgType.SetStatusBitMask, "no number", waitForTheAnswer: false);
                 WaitForLogLine("Pipe request failed");
 
-                Assert.Equal(MessageData.MsgType.GetTimeNotifications, AskThroughThePipe(MessageData.MsgType.GetTimeNotifications).MessageType);
+                // A pipe left to the failed client would take the next one's request and never answer.
+                var next = System.Threading.Tasks.Task.Run(() => AskThroughThePipe(MessageData.MsgType.GetTimeNotifications));
+                Assert.True(next.Wait(10000), "the next client got no answer");
+                Assert.Equal(MessageData.MsgType.GetTimeNotifications, next.Result.MessageType);
             }
             finally
             {
