@@ -47,7 +47,7 @@ namespace CuPrinterStatusMonitorService
         /// </summary>
         private AsyncCallback PipeReadCallBk;
         /// <summary>
-        /// The WMI watcher that InitTimer starts and OnStop stops.
+        /// The WMI watcher that InitWatcher starts and OnStop stops.
         /// </summary>
         private ManagementEventWatcher watcher;
         /// <summary>
@@ -155,7 +155,7 @@ namespace CuPrinterStatusMonitorService
             this.PipeReadCallBk = new AsyncCallback(PipeCallBack);
             asynchro_res = Pipes.CreateServerPipe(ref server, PipeReadCallBk);
 
-            this.InitTimer();
+            this.InitWatcher();
 
             this.nm = new NotificationManager();
             this.Timer = new System.Timers.Timer(this.LoopTime);
@@ -593,7 +593,7 @@ namespace CuPrinterStatusMonitorService
 
         #endregion
 
-        private void InitTimer()
+        private void InitWatcher()
         {
             // Watches WMI creation events for Win32_PrinterConfiguration instances; each event
             // marks the configuration as modified for IsChangedSomething to pick up.
